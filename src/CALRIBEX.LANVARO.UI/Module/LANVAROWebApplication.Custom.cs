@@ -1,6 +1,5 @@
 using CALRIBEX.LANVARO.API.Serializer;
 using CALRIBEX.LANVARO.Mapping;
-using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Module;
 using CALRIBEX.LANVARO.Resources;
 using CALRIBEX.LANVARO.UI.API;

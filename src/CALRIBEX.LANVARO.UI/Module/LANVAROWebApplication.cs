@@ -7,7 +7,6 @@ using CALRIBEX.LANVARO.Resources;
 using CALRIBEX.LANVARO.UI.Resources;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using CALRIBEX.LANVARO.UI.Services;
 
 namespace CALRIBEX.LANVARO.UI.Module
 {

@@ -1,3 +1,4 @@
+using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Model.Attribute;
 using CALRIBEX.LANVARO.Model.ImageProcessing;

@@ -2,7 +2,6 @@ using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Mapping.Schema;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Model.Attribute;
-using CALRIBEX.LANVARO.Model.Metadata;
 using System.Collections.Generic;
 using System.Linq;
 

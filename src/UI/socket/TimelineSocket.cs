@@ -1,3 +1,4 @@
+using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Security.AuditLog;
 using CALRIBEX.LANVARO.Security.Principal;

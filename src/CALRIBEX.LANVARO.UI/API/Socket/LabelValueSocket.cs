@@ -1,8 +1,9 @@
 using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Model;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Linq;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 
 namespace CALRIBEX.LANVARO.UI.API.Socket
 {

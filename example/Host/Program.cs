@@ -1,0 +1,9 @@
+namespace LANVARO.Example.Host
+{
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+        }
+    }
+}

@@ -1,0 +1,1 @@
+﻿// placeholder: js/boot/lanvaro.js

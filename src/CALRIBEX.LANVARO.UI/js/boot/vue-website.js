@@ -1,0 +1,1 @@
+﻿// placeholder: js/boot/vue-website.js

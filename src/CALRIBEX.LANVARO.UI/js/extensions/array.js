@@ -1,0 +1,1 @@
+﻿// placeholder: js/extensions/array.js

@@ -1,0 +1,1 @@
+﻿// placeholder: js/module/resourceloader.js

@@ -1,0 +1,64 @@
+// Stand-in for the LANVARO host: a plain, in-memory replacement of the host types this module calls.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Dynamic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using CALRIBEX.LANVARO.API;
+using CALRIBEX.LANVARO.API.Request;
+using CALRIBEX.LANVARO.EntityServices.MQL;
+using CALRIBEX.LANVARO.Model.ImageProcessing;
+using CALRIBEX.LANVARO.Config;
+using CALRIBEX.LANVARO.Mapping;
+using CALRIBEX.LANVARO.Mapping.Schema;
+using CALRIBEX.LANVARO.Model;
+using CALRIBEX.LANVARO.Model.Attribute;
+using CALRIBEX.LANVARO.Security;
+using CALRIBEX.LANVARO.Security.Principal;
+using CALRIBEX.LANVARO.Statistics;
+
+namespace CALRIBEX.LANVARO
+{
+    public partial class Application
+    {
+        public bool IsPackageRunning(Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task RunPackage(Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task RunProcess(Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+
+    }
+
+    public class ApplicationVariables
+    {
+        public DateTime? GetLastRunTime(Type packageType)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
+
+namespace CALRIBEX.LANVARO.Extension
+{
+    public static class DateTimeExtensions
+    {
+        public static string Prettyfy(this DateTime value)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
+
