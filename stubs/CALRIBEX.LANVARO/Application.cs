@@ -6,6 +6,7 @@ using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using CALRIBEX.LANVARO.API;
 using CALRIBEX.LANVARO.API.Request;
@@ -24,58 +25,110 @@ namespace CALRIBEX.LANVARO
 {
     public partial class Application
     {
-        public ApplicationConfiguration Configuration { get; set; }
+        private static readonly AsyncLocal<CurrentUser> _user = new AsyncLocal<CurrentUser>();
 
-        public static Application Current { get; set; }
-
-        public bool HasModule<T>() where T : global::CALRIBEX.LANVARO.Module.Module
+        public Application()
         {
-            throw new NotImplementedException();
+            var culture = string.IsNullOrEmpty(CultureInfo.CurrentCulture.Name) ? new CultureInfo("en-US") : CultureInfo.CurrentCulture;
+            Configuration = new ApplicationConfiguration
+            {
+                API = new ApiConfiguration(),
+                Environment = new EnvironmentConfiguration { ApplicationCulture = culture },
+                Security = new SecurityConfiguration
+                {
+                    PasswordRequirements = new List<PasswordRequirement>
+                    {
+                        new PasswordRequirement { RegEx = ".{8,}", Description = "At least 8 characters" },
+                        new PasswordRequirement { RegEx = "[0-9]", Description = "At least one digit" }
+                    }
+                }
+            };
+            Mapping = new ApplicationMappingConfiguration();
+            Variables = new ApplicationVariables();
+            ListenPath = "/";
+            Current = this;
         }
 
+        public ApplicationConfiguration Configuration { get; }
+
+        public static Application Current { get; private set; }
+
+        public bool HasModule<T>() where T : global::CALRIBEX.LANVARO.Module.Module => Mapping.Modules.IsRegistered<T>();
+
+        /// <summary>The path the host listens on, with a leading and a trailing '/' (set by the HTTP host from its URL).</summary>
         public string ListenPath { get; set; }
 
-        public DateTime LocalDateTime { get; set; }
+        public DateTime LocalDateTime => DateTime.Now;
 
-        public ApplicationMappingConfiguration Mapping { get; set; }
+        public ApplicationMappingConfiguration Mapping { get; }
 
         public System.IO.DirectoryInfo ResolveDirectory(string location)
         {
-            throw new NotImplementedException();
+            return new System.IO.DirectoryInfo(System.IO.Path.GetFullPath(location));
         }
 
+        /// <summary>Reads `assembly/path` (lower-case assembly name, then the manifest resource name) of a registered assembly.</summary>
         public byte[] ResolveEmbeddedResource(string resource)
         {
-            throw new NotImplementedException();
+            var index = resource.IndexOf('/');
+            var assembly = index > 0 ? Mapping.Assembly.GetAssembly(resource.Substring(0, index)) : null;
+            using (var stream = assembly?.GetManifestResourceStream(resource.Substring(index + 1)))
+            {
+                if (stream == null)
+                {
+                    throw new APIException(StatusCode.PATH_NOT_FOUND);
+                }
+                var buffer = new System.IO.MemoryStream();
+                stream.CopyTo(buffer);
+                return buffer.ToArray();
+            }
         }
 
         public T ResolveModule<T>(bool required = false) where T : global::CALRIBEX.LANVARO.Module.Module
         {
-            throw new NotImplementedException();
+            var module = Mapping.Modules.GetModule<T>();
+            if (module == null && required)
+            {
+                throw new InvalidOperationException("Module not registered: " + typeof(T).FullName);
+            }
+            return module;
         }
 
-        public string ResolveUrl()
-        {
-            throw new NotImplementedException();
-        }
+        public string ResolveUrl() => ListenPath;
 
+        /// <summary>`~/x` becomes ListenPath + `x`; other URLs stay as they are.</summary>
         public string ResolveUrl(string url)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(url))
+            {
+                return ListenPath;
+            }
+            return url.StartsWith("~/") ? ListenPath + url.Substring(2) : url;
         }
 
-        public CurrentUser User { get; set; }
+        /// <summary>The caller of the current request (set per request by the HTTP host); anonymous where none was set.</summary>
+        public CurrentUser User
+        {
+            get => _user.Value ?? GetUser(null, null);
+            set => _user.Value = value;
+        }
 
-        public ApplicationVariables Variables { get; set; }
+        internal static CurrentUser GetUser(string accessToken, string deviceId) => new CurrentUser { DeviceID = deviceId }; // TODO: CurrentUser.FromAccessToken(accessToken, deviceId) once SEC lands
 
-        public static Version Version { get; set; }
+        public ApplicationVariables Variables { get; }
+
+        public static Version Version => typeof(Application).Assembly.GetName().Version;
     }
 
     public static class GenericExtensions
     {
         public static string ToCamelCase(this string value)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(value) || char.IsLower(value[0]))
+            {
+                return value;
+            }
+            return char.ToLowerInvariant(value[0]) + value.Substring(1);
         }
     }
 }
@@ -84,7 +137,7 @@ namespace CALRIBEX.LANVARO.Output
 {
     public static class Application
     {
-        public static CALRIBEX.LANVARO.Application Current { get; set; }
+        public static CALRIBEX.LANVARO.Application Current => CALRIBEX.LANVARO.Application.Current;
     }
 }
 

@@ -24,9 +24,7 @@ namespace MimeMapping
 {
     public static class MimeUtility
     {
-        public static string GetMimeMapping(string filename)
-        {
-            throw new NotImplementedException();
-        }
+        /// <summary>Hands on to the MimeTypesMap package (the MimeMapping package is not served).</summary>
+        public static string GetMimeMapping(string filename) => HeyRed.Mime.MimeTypesMap.GetMimeType(filename);
     }
 }

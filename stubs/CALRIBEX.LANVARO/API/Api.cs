@@ -26,31 +26,50 @@ namespace CALRIBEX.LANVARO.API
     {
         public abstract void Execute(IAPIContext context);
 
+        /// <summary>Writes the manifest resource <paramref name="path"/> of <paramref name="assembly"/>, typed by its extension; 404 where there is none.</summary>
         public static void WriteBinary(IAPIContext context, Assembly assembly, string path)
         {
-            throw new NotImplementedException();
+            WriteResource(context, assembly, path, MimeMapping.MimeUtility.GetMimeMapping(path));
         }
 
         public static void WriteHtml(IAPIContext context, Assembly assembly, string path)
         {
-            throw new NotImplementedException();
+            WriteResource(context, assembly, path, "text/html");
+        }
+
+        private static void WriteResource(IAPIContext context, Assembly assembly, string path, string contentType)
+        {
+            using (var stream = assembly.GetManifestResourceStream(path))
+            {
+                if (stream == null)
+                {
+                    throw new APIException(StatusCode.PATH_NOT_FOUND);
+                }
+                var buffer = new System.IO.MemoryStream();
+                stream.CopyTo(buffer);
+                APIWriter.WriteBinary(context.Response, buffer.ToArray(), contentType);
+            }
         }
     }
 
     public class APIException : System.Exception
     {
-        public APIException(StatusCode code)
+        public APIException(StatusCode code) : base(code.ToString())
         {
+            Code = code;
         }
 
         public APIException(StatusCode code, string message, Exception inner) : base(message, inner)
         {
+            Code = code;
         }
+
+        public StatusCode Code { get; }
     }
 
     public class APIMethodNotAllowedException : System.Exception
     {
-        public APIMethodNotAllowedException(IAPIContext context)
+        public APIMethodNotAllowedException(IAPIContext context) : base("Method not allowed: " + context.Request.Method)
         {
         }
     }
@@ -59,19 +78,23 @@ namespace CALRIBEX.LANVARO.API
     {
         public APIStatus(StatusCode code)
         {
+            Code = code;
         }
+
+        public StatusCode Code { get; }
     }
 
     public static class APIWriter
     {
-        public static void WriteBinary(IAPIResponse response, byte[] data, string contentType)
-        {
-            throw new NotImplementedException();
-        }
+        public static void WriteBinary(IAPIResponse response, byte[] data, string contentType) => WriteBinary(response, data, contentType, null);
 
+        /// <summary>Sends <paramref name="data"/> as the answer; with a file name as an attachment.</summary>
         public static void WriteBinary(IAPIResponse response, byte[] data, string contentType, string filename)
         {
-            throw new NotImplementedException();
+            var target = (CALRIBEX.LANVARO.Host.ApiResponse)response;
+            target.ContentType = contentType;
+            target.Body = data;
+            target.FileName = filename;
         }
     }
 
@@ -131,6 +154,10 @@ namespace CALRIBEX.LANVARO.API
         public IEnumerable<string> Methods { get; set; }
 
         public string Name { get; set; }
+
+        public Type Type { get; set; }
+
+        public bool AllowAnonymous { get; set; }
     }
 }
 
@@ -138,30 +165,51 @@ namespace CALRIBEX.LANVARO.API.Request
 {
     public enum APIMethod
     {
-        GET
+        GET,
+        POST,
+        PUT,
+        DELETE,
+        OTHER
     }
 }
 
 namespace CALRIBEX.LANVARO.API.Serializer
 {
+    /// <summary>Reads a JSON object into an ExpandoObject whose member names are PascalCase (`name` becomes `Name`).</summary>
     public class CamelCaseToPascalCaseExpandoObjectConverter : Newtonsoft.Json.JsonConverter
     {
-        public override bool CanConvert(Type objectType)
-        {
-            throw new NotImplementedException();
-        }
+        public override bool CanConvert(Type objectType) => objectType == typeof(ExpandoObject);
 
         public override object ReadJson(Newtonsoft.Json.JsonReader reader, Type objectType, object existingValue, Newtonsoft.Json.JsonSerializer serializer)
         {
-            throw new NotImplementedException();
+            return ToExpando(Newtonsoft.Json.Linq.JToken.Load(reader));
+        }
+
+        private static object ToExpando(Newtonsoft.Json.Linq.JToken token)
+        {
+            if (token is Newtonsoft.Json.Linq.JObject value)
+            {
+                IDictionary<string, object> expando = new ExpandoObject();
+                foreach (var property in value.Properties())
+                {
+                    expando[char.ToUpperInvariant(property.Name[0]) + property.Name.Substring(1)] = ToExpando(property.Value);
+                }
+                return expando;
+            }
+            if (token is Newtonsoft.Json.Linq.JArray array)
+            {
+                return array.Select(ToExpando).ToList();
+            }
+            return ((Newtonsoft.Json.Linq.JValue)token).Value;
         }
 
         public override void WriteJson(Newtonsoft.Json.JsonWriter writer, object value, Newtonsoft.Json.JsonSerializer serializer)
         {
-            throw new NotImplementedException();
+            serializer.Serialize(writer, new Dictionary<string, object>((IDictionary<string, object>)value));
         }
     }
 
+    /// <summary>The host's contract resolver: Newtonsoft's defaults (member names matched without regard to case).</summary>
     public class DefaultJsonContractResolver : Newtonsoft.Json.Serialization.DefaultContractResolver
     {
 

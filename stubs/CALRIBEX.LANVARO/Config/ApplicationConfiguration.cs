@@ -40,10 +40,7 @@ namespace CALRIBEX.LANVARO.Config
     {
         public CultureInfo ApplicationCulture { get; set; }
 
-        public CultureInfo GetApplicationCulture()
-        {
-            throw new NotImplementedException();
-        }
+        public CultureInfo GetApplicationCulture() => ApplicationCulture;
     }
 
     public class PasswordRequirement

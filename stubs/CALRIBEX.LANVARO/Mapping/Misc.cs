@@ -24,7 +24,11 @@ namespace CALRIBEX.LANVARO.EntityServices.MQL
 {
     public class MQLOperator
     {
+        public string Name { get; set; }
 
+        public List<string> Names { get; set; }
+
+        public List<string> Types { get; } = new List<string>();
     }
 }
 

@@ -183,9 +183,10 @@ namespace CALRIBEX.LANVARO.Mapping
             throw new NotImplementedException();
         }
 
+        /// <summary>`~/x` of an assembly becomes `~/assets/&lt;assembly name lower&gt;/x` (served by the module's EmbeddedResourceApi).</summary>
         public static string GetEmbeddedResourceUrl(Assembly assembly, string resourceUrl)
         {
-            throw new NotImplementedException();
+            return "~/assets/" + assembly.GetName().Name.ToLower() + "/" + resourceUrl.Substring(resourceUrl.StartsWith("~/") ? 2 : 0).TrimStart('/');
         }
 
         public static bool IsInstanceValid(object instance)
