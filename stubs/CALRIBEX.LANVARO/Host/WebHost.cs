@@ -125,6 +125,7 @@ namespace CALRIBEX.LANVARO.Host
                 var authorization = http.Request.Headers["Authorization"];
                 var token = authorization != null && authorization.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? authorization.Substring(7).Trim() : null;
                 _application.User = Application.GetUser(token, http.Request.Headers["X-Device-ID"]);
+                System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.CurrentUICulture = _application.Configuration.Environment.ApplicationCulture;
 
                 var path = Uri.UnescapeDataString(http.Request.Url.AbsolutePath);
                 var listenPath = _application.ListenPath;
