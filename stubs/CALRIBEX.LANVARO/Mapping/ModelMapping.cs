@@ -183,10 +183,10 @@ namespace CALRIBEX.LANVARO.Mapping
             throw new NotImplementedException();
         }
 
-        /// <summary>`~/x` of an assembly becomes `~/assets/&lt;assembly name lower&gt;/x` (served by the module's EmbeddedResourceApi).</summary>
+        /// <summary><c>~/x</c> of an assembly is served as <c>~/assets/{assembly name in lower case}/x</c>.</summary>
         public static string GetEmbeddedResourceUrl(Assembly assembly, string resourceUrl)
         {
-            return "~/assets/" + assembly.GetName().Name.ToLower() + "/" + resourceUrl.Substring(resourceUrl.StartsWith("~/") ? 2 : 0).TrimStart('/');
+            return resourceUrl.StartsWith("~/") ? "~/assets/" + assembly.GetName().Name.ToLowerInvariant() + "/" + resourceUrl.Substring(2) : resourceUrl;
         }
 
         public static bool IsInstanceValid(object instance)
