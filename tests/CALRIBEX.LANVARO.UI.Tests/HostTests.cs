@@ -103,7 +103,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
                 Assert.Contains(config["models"], i => (string)i["name"] == "CALRIBEX.LANVARO.UI");
                 var lanvaro = config["apis"].Single(i => (string)i["name"] == "lanvaro")["methods"].Select(i => (string)i);
                 Assert.Contains("getConfiguration", lanvaro);
-                Assert.Equal(11, config["apis"].Count());
+                Assert.Equal(host.Application.Mapping.API.Sockets.Count(), config["apis"].Count());
                 Assert.Equal(13, config["reporting"]["dateSelection"].Count());
                 Assert.Contains(config["reporting"]["dateSelection"], i => ((DateTime)i["end"]).Date == DateTime.Today);
                 Assert.Equal("LANVARO", (string)config["branding"]["name"]);
