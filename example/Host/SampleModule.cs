@@ -1,4 +1,5 @@
 using CALRIBEX.LANVARO.Mapping;
+using LANVARO.Example.Host.Sample;
 
 namespace LANVARO.Example.Host
 {
@@ -9,6 +10,10 @@ namespace LANVARO.Example.Host
     {
         public override void Apply(ApplicationMappingConfiguration mapping)
         {
+            // model: customers (a module of the menu), their derived type, countries (settings)
+            mapping.Model.RegisterEntity<Customer>("Customers", globalSearch: true, icon: "customer");
+            mapping.Model.RegisterEntity<VipCustomer>();
+            mapping.Model.RegisterEntity<Country>(settings: true, globalSearch: true, icon: "country");
         }
     }
 }

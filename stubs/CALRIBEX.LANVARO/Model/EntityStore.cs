@@ -6,6 +6,7 @@ using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CALRIBEX.LANVARO.API;
 using CALRIBEX.LANVARO.API.Request;
@@ -22,59 +23,237 @@ using CALRIBEX.LANVARO.Statistics;
 
 namespace CALRIBEX.LANVARO.Model
 {
+    // The in-memory store of one Application: entities and pocos by id. Saves wait in Pending until Flush; Rollback drops them.
+    internal class StoreData
+    {
+        private static readonly ConditionalWeakTable<Application, StoreData> stores = new ConditionalWeakTable<Application, StoreData>();
+
+        public readonly Dictionary<Guid, object> Saved = new Dictionary<Guid, object>();
+
+        public readonly Dictionary<Guid, object> Pending = new Dictionary<Guid, object>();
+
+        public bool IsConfigured;
+
+        public static StoreData Current => stores.GetValue(Application.Current, a => new StoreData());
+
+        public object Get(Guid id)
+        {
+            lock (this)
+            {
+                return Pending.TryGetValue(id, out object o) ? o : Saved.GetValueOrDefault(id);
+            }
+        }
+
+        public List<object> All(Type type)
+        {
+            lock (this)
+            {
+                return Saved.Keys.Union(Pending.Keys).Select(Get).Where(o => o != null && type.IsInstanceOfType(o)).ToList();
+            }
+        }
+
+        public void Put(Guid id, object value, bool flush)
+        {
+            lock (this)
+            {
+                Pending[id] = value;
+                if (flush)
+                {
+                    Flush();
+                }
+            }
+        }
+
+        public void Flush()
+        {
+            lock (this)
+            {
+                foreach (var item in Pending)
+                {
+                    if (item.Value == null)
+                    {
+                        Saved.Remove(item.Key);
+                    }
+                    else
+                    {
+                        Saved[item.Key] = item.Value;
+                    }
+                }
+                Pending.Clear();
+            }
+        }
+
+        // gives the object its ID (a new one where it has none) through the ID property or its backing field
+        public static Guid EnsureId(object instance)
+        {
+            PropertyInfo idProperty = instance.GetType().GetProperty("ID");
+            Guid id = (Guid)idProperty.GetValue(instance);
+            if (id == Guid.Empty)
+            {
+                id = Guid.NewGuid();
+                if (idProperty.SetMethod != null)
+                {
+                    idProperty.SetValue(instance, id);
+                }
+                else
+                {
+                    for (Type t = instance.GetType(); t != null; t = t.BaseType)
+                    {
+                        t.GetField("<ID>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(instance, id);
+                    }
+                }
+            }
+            return id;
+        }
+
+        public static IQueryable ToQueryable(Type type, IEnumerable items)
+        {
+            IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(type));
+            foreach (object item in items)
+            {
+                list.Add(item);
+            }
+            return list.AsQueryable();
+        }
+
+        // converts a value from JSON or CSV (string, number, list, id) to the given type; entities are loaded by id
+        public static object Convert(Type type, object value)
+        {
+            Type u = Nullable.GetUnderlyingType(type) ?? type;
+            if (value is string s && s.Length == 0 && u != typeof(string))
+            {
+                value = null;
+            }
+            if (value == null)
+            {
+                return type.IsValueType && u == type ? Activator.CreateInstance(type) : null;
+            }
+            if (u.IsInstanceOfType(value))
+            {
+                return value;
+            }
+            if (typeof(IEntity).IsAssignableFrom(u))
+            {
+                Guid id = Guid.Parse(value.ToString());
+                return id == Guid.Empty ? null : EntityStore.Load(id);
+            }
+            if (u != typeof(string) && typeof(IEnumerable).IsAssignableFrom(u))
+            {
+                Type element = u.IsArray ? u.GetElementType() : u.GetGenericArguments().FirstOrDefault() ?? typeof(object);
+                IList list = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (object item in value is string str ? str.Split(';') : value as IEnumerable ?? new[] { value })
+                {
+                    list.Add(Convert(element, item));
+                }
+                if (u.IsArray)
+                {
+                    Array array = Array.CreateInstance(element, list.Count);
+                    list.CopyTo(array, 0);
+                    return array;
+                }
+                return u.IsAssignableFrom(list.GetType()) ? list : Activator.CreateInstance(u, list);
+            }
+            string text = System.Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (u.IsEnum)
+            {
+                return long.TryParse(text, out long number) ? Enum.ToObject(u, number) : Enum.Parse(u, text, true);
+            }
+            if (u == typeof(Guid))
+            {
+                return Guid.Parse(text);
+            }
+            if (u == typeof(DateTime))
+            {
+                return value is DateTimeOffset offset ? offset.DateTime : DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+            }
+            if (u == typeof(TimeSpan))
+            {
+                return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
+            }
+            return System.Convert.ChangeType(value, u, CultureInfo.InvariantCulture);
+        }
+    }
+
     public static class EntityHelper
     {
-        public static void Save(IEntity entity, bool flag)
+        /// <summary>Saves (inserts) the entity, giving it an ID where it has none; flush = true keeps it at once, else at EntityStore.Flush.</summary>
+        public static void Save(IEntity entity, bool flush)
         {
-            throw new NotImplementedException();
+            StoreData.Current.Put(StoreData.EnsureId(entity), entity, flush);
         }
     }
 
     public class EntityStatus
     {
+        public EntityStatus(string label, string color)
+        {
+            Label = label;
+            Color = color;
+        }
 
+        public string Label { get; set; }
+
+        public string Color { get; set; }
     }
 
     public static class EntityStore
     {
         public static bool Exists(Guid id)
         {
-            throw new NotImplementedException();
+            return StoreData.Current.Get(id) is IEntity;
         }
 
         public static bool Exists<T>(Guid id)
         {
-            throw new NotImplementedException();
+            return StoreData.Current.Get(id) is T;
         }
 
         public static void Flush()
         {
-            throw new NotImplementedException();
+            StoreData.Current.Flush();
         }
 
         public static Type GetStoreType(Type type)
         {
-            throw new NotImplementedException();
+            return type;
         }
 
         public static IEntity Load(Guid? id)
         {
-            throw new NotImplementedException();
+            return Load<IEntity>(id ?? Guid.Empty);
         }
 
         public static T Load<T>(Guid id)
         {
-            throw new NotImplementedException();
+            if (StoreData.Current.Get(id) is T instance)
+            {
+                return instance;
+            }
+            throw new ObjectNotFoundException(string.Format("No {0} with id {1}", typeof(T).Name, id));
         }
 
         public static IQueryable Query(Type type)
         {
-            throw new NotImplementedException();
+            return StoreData.ToQueryable(type, StoreData.Current.All(type));
+        }
+
+        public static IQueryable<T> Query<T>()
+        {
+            return StoreData.Current.All(typeof(T)).Cast<T>().AsQueryable();
+        }
+
+        /// <summary>Removes the entity (kept at Flush).</summary>
+        public static void Delete(IEntity entity)
+        {
+            StoreData.Current.Put(entity.ID, null, false);
         }
 
         public static void Rollback()
         {
-            throw new NotImplementedException();
+            lock (StoreData.Current)
+            {
+                StoreData.Current.Pending.Clear();
+            }
         }
     }
 
@@ -82,12 +261,20 @@ namespace CALRIBEX.LANVARO.Model
     {
         public FileContent(string filename, byte[] data)
         {
+            Filename = filename;
+            Data = data;
         }
+
+        public string Filename { get; set; }
+
+        public byte[] Data { get; set; }
     }
 
     public interface IArchivableEntity
     {
         bool IsArchived();
+
+        void Archive();
     }
 
     public interface IEntity
@@ -123,6 +310,8 @@ namespace CALRIBEX.LANVARO.Model
     public interface IUnArchivableEntity
     {
         bool IsArchived();
+
+        void UnArchive();
     }
 
     public interface IUrlContainer
@@ -139,42 +328,88 @@ namespace CALRIBEX.LANVARO.Model
 
     public class ObjectNotFoundException : System.Exception
     {
+        public ObjectNotFoundException()
+        {
+        }
 
+        public ObjectNotFoundException(string message) : base(message)
+        {
+        }
     }
 
+    /// <summary>A member path of the model: property names joined by dots (e.g. <c>Country.Name</c>); a class path is its lower case name.</summary>
     public class Path
     {
+        public Path(params string[] names)
+        {
+            Names = names.SelectMany(n => n.Split('.', '/')).Where(n => n.Length > 0).ToList();
+        }
 
+        public List<string> Names { get; }
+
+        public override string ToString()
+        {
+            return string.Join(".", Names);
+        }
     }
 
     public static class PocoStore
     {
         public static T Load<T>(Guid id)
         {
-            throw new NotImplementedException();
+            return (T)Load(id, typeof(T));
         }
 
         public static object Load(Guid? id, Type type)
         {
-            throw new NotImplementedException();
+            object instance = StoreData.Current.Get(id ?? Guid.Empty);
+            if (instance is IPoco && type.IsInstanceOfType(instance))
+            {
+                return instance;
+            }
+            throw new ObjectNotFoundException(string.Format("No {0} with id {1}", type.Name, id));
         }
 
         public static IQueryable<T> Query<T>()
         {
-            throw new NotImplementedException();
+            return StoreData.Current.All(typeof(T)).Cast<T>().AsQueryable();
+        }
+
+        /// <summary>Saves the poco at once (giving it an ID where it has none).</summary>
+        public static void Save(IPoco poco)
+        {
+            StoreData.Current.Put(StoreData.EnsureId(poco), poco, true);
+        }
+
+        /// <summary>Deletes the poco at once.</summary>
+        public static void Delete(IPoco poco)
+        {
+            StoreData.Current.Put(poco.ID, null, true);
         }
     }
 
     public static class QueryableExtensions
     {
+        /// <summary>Keeps the items whose label (ToString) or any public string property contains the search string, ignoring case.</summary>
         public static IQueryable QuickSearch(this IQueryable source, string searchString)
         {
-            throw new NotImplementedException();
+            if (string.IsNullOrEmpty(searchString))
+            {
+                return source;
+            }
+            return StoreData.ToQueryable(source.ElementType, source.Cast<object>().Where(i => i != null && Matches(i, searchString)).ToList());
+        }
+
+        private static bool Matches(object item, string searchString)
+        {
+            return new[] { item.ToString() }
+                .Concat(item.GetType().GetProperties().Where(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0).Select(p => p.GetValue(item) as string))
+                .Any(s => s != null && s.Contains(searchString, StringComparison.OrdinalIgnoreCase));
         }
 
         public static ArrayList ToArrayList(this IQueryable source)
         {
-            throw new NotImplementedException();
+            return new ArrayList(source.Cast<object>().ToList());
         }
     }
 
@@ -182,64 +417,152 @@ namespace CALRIBEX.LANVARO.Model
     {
         public string QuickSearchString { get; set; }
 
+        public int Skip { get; set; }
+
         public int Take { get; set; }
     }
 
+    /// <summary>The store as the signed-in caller may use it: every call checks Application.Current.User first. Writes are kept at once (flushed).</summary>
     public static class SecuredEntityStore
     {
+        private static void Ensure(bool allowed, ContentPointer pointer)
+        {
+            if (!Application.Current.User.IsSignedIn)
+            {
+                throw new NotAuthenticatedException();
+            }
+            if (!allowed)
+            {
+                throw new NotAuthorizedException("Not allowed: " + pointer);
+            }
+        }
+
+        private static object LoadStored(ContentPointer pointer)
+        {
+            return pointer.Mapping.IsPocoType ? PocoStore.Load(pointer.Identifier, pointer.Mapping.ContentType) : EntityStore.Load(pointer.Identifier);
+        }
+
         public static void Archive(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            Ensure(Application.Current.User.CanArchive(pointer), pointer);
+            var instance = (IArchivableEntity)LoadStored(pointer);
+            instance.Archive();
+            EntityHelper.Save((IEntity)instance, true);
         }
 
         public static int Count(ContentPointer pointer, QuerySettings settings)
         {
-            throw new NotImplementedException();
+            return Items(pointer, settings, false, false).Count;
         }
 
         public static int CountAll(ContentPointer pointer, QuerySettings settings)
         {
-            throw new NotImplementedException();
+            return Items(pointer, settings, true, false).Count;
         }
 
         public static void Delete(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            Ensure(Application.Current.User.CanDelete(pointer), pointer);
+            LoadStored(pointer);
+            StoreData.Current.Put(pointer.Identifier.Value, null, true);
         }
 
+        /// <summary>Loads the object the pointer names: the stored one, a new one for the empty id, or the value of its member path.</summary>
         public static object Load(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            Ensure(Application.Current.User.CanRead(pointer), pointer);
+            object instance = pointer.IsEmptyIdentifier ? Activator.CreateInstance(pointer.Mapping.ContentType) : LoadStored(pointer);
+            return pointer.HasNavigationPath ? pointer.Mapping.GetValue(instance, pointer.NavigationPath.ToString()) : instance;
+        }
+
+        // the items a collection pointer names: the members of a stored instance's collection, else every stored object of the class;
+        // without all, archived ones are left out; then the quick search, the order by label and (paged) skip and take
+        private static List<object> Items(ContentPointer pointer, QuerySettings settings, bool all, bool paged)
+        {
+            Ensure(Application.Current.User.CanRead(pointer), pointer);
+            IEnumerable<object> items;
+            if (pointer.IsStored && pointer.HasNavigationPath && pointer.NavigationMapping is RelatedCollectionBase)
+            {
+                items = ((pointer.Mapping.GetValue(LoadStored(pointer), pointer.NavigationPath.ToString()) as IEnumerable) ?? new object[0]).Cast<object>();
+            }
+            else
+            {
+                items = StoreData.Current.All(pointer.NavigationClass.ContentType);
+            }
+            if (!all)
+            {
+                items = items.Where(i => !(i is IArchivableEntity a && a.IsArchived()));
+            }
+            if (settings != null)
+            {
+                items = StoreData.ToQueryable(pointer.NavigationClass.ContentType, items).QuickSearch(settings.QuickSearchString).Cast<object>();
+            }
+            items = items.OrderBy(i => i.ToString(), StringComparer.OrdinalIgnoreCase);
+            if (paged && settings != null)
+            {
+                items = items.Skip(settings.Skip);
+                if (settings.Take > 0)
+                {
+                    items = items.Take(settings.Take);
+                }
+            }
+            return items.ToList();
         }
 
         public static IQueryable<dynamic> Query(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            return Query(pointer, null);
         }
 
         public static IQueryable<dynamic> Query(ContentPointer pointer, QuerySettings settings)
         {
-            throw new NotImplementedException();
+            return Items(pointer, settings, false, true).AsQueryable();
         }
 
         public static IQueryable QueryAll(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            return QueryAll(pointer, null);
         }
 
         public static IQueryable QueryAll(ContentPointer pointer, QuerySettings settings)
         {
-            throw new NotImplementedException();
+            return StoreData.ToQueryable(pointer.NavigationClass.ContentType, Items(pointer, settings, true, true));
         }
 
+        /// <summary>Saves the values (by property name, any case) into the instance the pointer names; a new one for the empty id. Returns its id.</summary>
         public static Guid Save(ContentPointer pointer, ExpandoObject values)
         {
-            throw new NotImplementedException();
+            object instance;
+            if (!pointer.IsStored)
+            {
+                Ensure(Application.Current.User.CanInsert(pointer), pointer);
+                instance = Activator.CreateInstance(pointer.NavigationClass.ContentType);
+            }
+            else
+            {
+                Ensure(Application.Current.User.CanUpdate(pointer), pointer);
+                instance = LoadStored(pointer);
+            }
+            Class mapping = EntityStore.GetStoreType(instance.GetType()).GetMapping();
+            foreach (var value in values)
+            {
+                ValueItem item = mapping.NavigateTo(value.Key);
+                if (item?.PropertyInfo != null && item.PropertyInfo.SetMethod != null && !(item is MethodMapping))
+                {
+                    item.PropertyInfo.SetValue(instance, StoreData.Convert(item.PropertyInfo.PropertyType, value.Value));
+                }
+            }
+            Guid id = StoreData.EnsureId(instance);
+            StoreData.Current.Put(id, instance, true);
+            return id;
         }
 
         public static void UnArchive(ContentPointer pointer)
         {
-            throw new NotImplementedException();
+            Ensure(Application.Current.User.CanUnArchive(pointer), pointer);
+            var instance = (IUnArchivableEntity)LoadStored(pointer);
+            instance.UnArchive();
+            EntityHelper.Save((IEntity)instance, true);
         }
     }
 
@@ -247,7 +570,7 @@ namespace CALRIBEX.LANVARO.Model
     {
         public static bool Inherits<T>(this Type type)
         {
-            throw new NotImplementedException();
+            return typeof(T).IsAssignableFrom(type);
         }
     }
 
@@ -255,18 +578,33 @@ namespace CALRIBEX.LANVARO.Model
     {
         public static object FromStringValue(Type type, string value)
         {
-            throw new NotImplementedException();
+            return StoreData.Convert(type, value);
         }
 
+        /// <summary>The plain value to write: an entity as its id, a date as ISO 8601, a list joined by ';', anything else as it is.</summary>
         public static object ToSerializationValue(object value)
         {
-            throw new NotImplementedException();
+            if (value is IEntity entity)
+            {
+                return entity.ID;
+            }
+            if (value is DateTime date)
+            {
+                return date.ToString("o", CultureInfo.InvariantCulture);
+            }
+            if (value is IEnumerable list && !(value is string))
+            {
+                return string.Join(";", list.Cast<object>());
+            }
+            return value;
         }
     }
 }
 
 namespace CALRIBEX.LANVARO.Model.Attribute
 {
+    /// <summary>On a model property: it is available (Mode) only while the property PropertyName has the value Value.</summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Parameter)]
     public class ConditionalAvailabilityAttribute : System.Attribute
     {
         public ConditionalAvailabilityMode Mode { get; set; }
@@ -278,5 +616,7 @@ namespace CALRIBEX.LANVARO.Model.Attribute
 
     public enum ConditionalAvailabilityMode
     {
+        Visible,
+        Enabled
     }
 }
