@@ -639,6 +639,10 @@ namespace CALRIBEX.LANVARO.Mapping
         private ValueItem Member(NavigatableItem parent, Type type, string name, ICustomAttributeProvider provider, bool parameter)
         {
             Type u = Nullable.GetUnderlyingType(type) ?? type;
+            if (u == typeof(byte[]))
+            {
+                return null;
+            }
             Type element = u != typeof(string) && typeof(IEnumerable).IsAssignableFrom(u) ? (u.IsArray ? u.GetElementType() : u.GetGenericArguments().FirstOrDefault()) : null;
             bool registered = registrations.Any(r => r.Type == u);
             ValueItem item;
