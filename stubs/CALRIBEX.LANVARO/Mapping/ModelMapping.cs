@@ -429,7 +429,7 @@ namespace CALRIBEX.LANVARO.Mapping
         private class Registration
         {
             public Type Type;
-            public ModuleItem ModuleItem;
+            public ModuleItem ModuleItem = new ModuleItem();
             public bool GlobalSearch;
             public string Icon;
         }
@@ -591,7 +591,7 @@ namespace CALRIBEX.LANVARO.Mapping
 
         private Class Add(Type type)
         {
-            Registration registration = registrations.FirstOrDefault(r => r.Type == type) ?? new Registration { ModuleItem = new ModuleItem() };
+            Registration registration = registrations.FirstOrDefault(r => r.Type == type) ?? new Registration();
             var c = Describe(Plain(type), type.Name, type.Name, type);
             c.IsEntityType = typeof(IEntity).IsAssignableFrom(type);
             c.IsPocoType = typeof(IPoco).IsAssignableFrom(type);
