@@ -10,7 +10,8 @@
 // - A method is a public method of the class (static = global) whose parameters are plain values or entities and whose result is
 //   void, an entity, a ContentPointer, a Uri or a Task. A method returning FileContent is an exporter instead.
 // - Attributes: [Display(Name, Description, Prompt)] = label, description, example; [Required]; [MaxLength];
-//   [RegularExpression(pattern, ErrorMessage)] = validation; [UIHint(name)] = context type; [ConditionalAvailability].
+//   [RegularExpression(pattern, ErrorMessage)] = validation; [UIHint(name)] = context type; [ConditionalAvailability];
+//   [Browsable(false)] keeps a property or method out of the model.
 // - Module placement comes from the registration: module = the class is a module of the menu, settings = a settings class,
 //   globalSearch = found by the global search. `User` is registered as the settings class `user`.
 // - A pointer is class[/id][/member[/id]...] in lower case: `customer`, `customer/{id}`, `customer/{id}/tags`,
@@ -527,6 +528,11 @@ namespace CALRIBEX.LANVARO.Mapping
             }
         }
 
+        private static bool Browsable(MemberInfo member)
+        {
+            return member.GetCustomAttribute<System.ComponentModel.BrowsableAttribute>()?.Browsable ?? true;
+        }
+
         private static bool IsPlain(Type type)
         {
             return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid) || type == typeof(TimeSpan);
@@ -605,7 +611,7 @@ namespace CALRIBEX.LANVARO.Mapping
             classes[type] = c;
 
             var members = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.Name != "ID" && p.GetIndexParameters().Length == 0 && p.GetMethod != null && p.SetMethod != null && p.SetMethod.IsPublic)
+                .Where(p => p.Name != "ID" && p.GetIndexParameters().Length == 0 && p.GetMethod != null && p.SetMethod != null && p.SetMethod.IsPublic && Browsable(p))
                 .Select(p => Member(c, p.PropertyType, p.Name, p, false)).Where(m => m != null).ToList();
             c.Properties = members.OfType<Property>().ToList();
             c.Relations = members.OfType<Relation>().ToList();
@@ -613,7 +619,7 @@ namespace CALRIBEX.LANVARO.Mapping
 
             var implementations = type.GetInterfaces().SelectMany(i => type.GetInterfaceMap(i).TargetMethods).ToList();
             var methods = type.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy)
-                .Where(m => !m.IsSpecialName && !m.IsGenericMethodDefinition && m.GetBaseDefinition().DeclaringType != typeof(object) && !implementations.Contains(m))
+                .Where(m => !m.IsSpecialName && !m.IsGenericMethodDefinition && m.GetBaseDefinition().DeclaringType != typeof(object) && !implementations.Contains(m) && Browsable(m))
                 .Where(m => new[] { typeof(void), typeof(FileContent), typeof(ContentPointer), typeof(Uri), typeof(Task), typeof(IEntity) }.Any(t => t.IsAssignableFrom(m.ReturnType) || m.ReturnType == typeof(void)))
                 .Select(m => Method(c, m)).Where(m => m != null).ToList();
             c.Methods = methods.Where(m => !m.IsBinaryResponse).ToList();
