@@ -93,6 +93,8 @@ namespace CALRIBEX.LANVARO.UI.Tests
         [Fact]
         public void Grid()
         {
+            string logo = (string)Ok("media", "drop", new { filename = "logo.png", data = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg==" })["id"];
+            Save("customer/" + anna, new { logo });
             var rows = Ok("grid", "query", new { path = "customer", settings = new { quickSearchString = "ann", take = 10 } });
             var row = Assert.Single(rows);
             Assert.Equal(anna, (string)row["id"]);
@@ -100,6 +102,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.Equal("customer/" + anna, (string)row["path"]);
             Assert.Equal("Active", (string)row["status"]["label"]);
             Assert.Equal("mailto:anna@example.org", (string)row["previewUrl"]);
+            Assert.NotEmpty(Convert.FromBase64String((string)row["thumbnail"]));
             Assert.Equal("Amsterdam", (string)row["properties"]["city"]);
             Assert.Equal("Netherlands", (string)row["properties"]["country"]);
             Assert.Equal("Bob", (string)Assert.Single(Ok("grid", "query", new { path = "customer", settings = new { take = 1, skip = 1 } }))["label"]);
