@@ -221,7 +221,7 @@ namespace CALRIBEX.LANVARO.Mapping
     {
         public IEnumerable<UserProfileInformation> GetAccessPolicies()
         {
-            throw new NotImplementedException();
+            return UserProfileInformation.FromAccounts();
         }
     }
 

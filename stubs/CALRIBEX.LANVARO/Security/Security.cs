@@ -82,6 +82,13 @@ namespace CALRIBEX.LANVARO.Security
         public string Name { get; set; }
 
         public List<string> UserNames { get; set; }
+
+        // the profiles of the accounts in the store
+        internal static IEnumerable<UserProfileInformation> FromAccounts()
+        {
+            return EntityStore.Query(typeof(User)).Cast<User>().AsEnumerable().SelectMany(u => u.GetProfiles().Select(p => (Profile: p, u.UserName)))
+                .GroupBy(i => i.Profile).Select(g => new UserProfileInformation { Name = g.Key, UserNames = g.Select(i => i.UserName).ToList() }).ToList();
+        }
     }
 }
 
