@@ -73,6 +73,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             mapping.API.RegisterSocket<GridSocket>(nameof(GridSocket).ToCamelCase().ToLower().Replace("socket", ""));
             mapping.API.RegisterSocket<DictionarySocket>(nameof(DictionarySocket).ToCamelCase().ToLower().Replace("socket", ""));
             mapping.API.RegisterSocket<LabelValueSocket>("label");
+            mapping.API.RegisterSocket<JobSocket>(nameof(JobSocket).ToCamelCase().ToLower().Replace("socket", ""));
 
             mapping.API.RegisterApiByDefaultPath<HtmlRenderer>();
             mapping.API.RegisterApiByExtension<HtmlRenderer>("htm");

@@ -1,54 +1,114 @@
 // Stand-in for the LANVARO host: a plain, in-memory replacement of the host types this module calls.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Dynamic;
-using System.Globalization;
 using System.Linq;
-using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
-using CALRIBEX.LANVARO.API;
-using CALRIBEX.LANVARO.API.Request;
-using CALRIBEX.LANVARO.EntityServices.MQL;
-using CALRIBEX.LANVARO.Model.ImageProcessing;
-using CALRIBEX.LANVARO.Config;
-using CALRIBEX.LANVARO.Mapping;
-using CALRIBEX.LANVARO.Mapping.Schema;
-using CALRIBEX.LANVARO.Model;
-using CALRIBEX.LANVARO.Model.Attribute;
-using CALRIBEX.LANVARO.Security;
-using CALRIBEX.LANVARO.Security.Principal;
-using CALRIBEX.LANVARO.Statistics;
 
 namespace CALRIBEX.LANVARO.Mapping
 {
+    /// <summary>
+    /// A package: a class a module registers; the application runs it on a task.
+    /// </summary>
+    public interface IPackage
+    {
+        void Run();
+    }
+
+    /// <summary>
+    /// The packages and processes (packages run on an interval) of the application. While the application is the
+    /// current one, a timer runs each process whose next run date has come.
+    /// </summary>
     public class ApplicationProcessMapping
     {
-        public IEnumerable<PackageMapping> Packages { get; set; }
+        private readonly List<PackageMapping> _packages = new List<PackageMapping>();
+        private readonly List<ProcessMapping> _processes = new List<ProcessMapping>();
+        private Timer _timer;
 
-        public IEnumerable<ProcessMapping> Processes { get; set; }
+        public IEnumerable<PackageMapping> Packages => _packages;
+
+        public IEnumerable<ProcessMapping> Processes => _processes;
+
+        public PackageMapping RegisterPackage<T>() where T : IPackage, new()
+        {
+            PackageMapping package = _packages.FirstOrDefault(i => i.Type == typeof(T));
+            if (package == null)
+            {
+                package = new PackageMapping(typeof(T));
+                _packages.Add(package);
+            }
+            return package;
+        }
+
+        public ProcessMapping RegisterProcess<T>(TimeSpan interval) where T : IPackage, new()
+        {
+            ProcessMapping process = new ProcessMapping(RegisterPackage<T>(), interval);
+            _processes.Add(process);
+            _timer ??= new Timer(_ => RunDueProcesses(), null, 1000, 1000);
+            return process;
+        }
+
+        private void RunDueProcesses()
+        {
+            Application application = Application.Current;
+            if (application?.Mapping?.Application != this)
+            {
+                _timer.Dispose();
+                return;
+            }
+            foreach (ProcessMapping process in _processes.Where(i => !i.IsRunning))
+            {
+                if (process.GetNextRunDate(application.Variables.GetLastRunTime(process.PackageType)) <= DateTime.Now)
+                {
+                    application.RunPackage(process.Package);
+                }
+            }
+        }
     }
 
     public class PackageMapping
     {
-        public Guid ID { get; set; }
+        public PackageMapping(Type type)
+        {
+            Type = type;
+        }
 
-        public Type Type { get; set; }
+        public Guid ID { get; } = Guid.NewGuid();
+
+        public Type Type { get; }
+
+        internal Task Task { get; set; }
+
+        internal bool IsRunning => Task != null && !Task.IsCompleted;
     }
 
     public class ProcessMapping
     {
-        public DateTime GetNextRunDate(DateTime? lastRun)
+        private readonly DateTime _registered = DateTime.Now;
+        private readonly TimeSpan _interval;
+
+        public ProcessMapping(PackageMapping package, TimeSpan interval)
         {
-            throw new NotImplementedException();
+            Package = package;
+            _interval = interval;
         }
 
-        public Guid ID { get; set; }
+        /// <summary>
+        /// The last run (or, before the first, the registration) plus the interval.
+        /// </summary>
+        public DateTime GetNextRunDate(DateTime? lastRun)
+        {
+            return (lastRun ?? _registered) + _interval;
+        }
 
-        public bool IsError { get; set; }
+        public Guid ID { get; } = Guid.NewGuid();
 
-        public bool IsRunning { get; set; }
+        public bool IsError => Package.Task != null && Package.Task.IsFaulted;
 
-        public Type PackageType { get; set; }
+        public bool IsRunning => Package.IsRunning;
+
+        internal PackageMapping Package { get; }
+
+        public Type PackageType => Package.Type;
     }
 }
