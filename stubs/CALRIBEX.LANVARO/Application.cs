@@ -113,7 +113,7 @@ namespace CALRIBEX.LANVARO
             set => _user.Value = value;
         }
 
-        internal static CurrentUser GetUser(string accessToken, string deviceId) => new CurrentUser { DeviceID = deviceId }; // TODO: CurrentUser.FromAccessToken(accessToken, deviceId) once SEC lands
+        internal static CurrentUser GetUser(string accessToken, string deviceId) => CurrentUser.FromAccessToken(accessToken, deviceId);
 
         public ApplicationVariables Variables { get; }
 

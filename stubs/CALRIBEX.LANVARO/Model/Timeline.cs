@@ -1,4 +1,4 @@
-// Stand-in for the LANVARO host: a plain, in-memory replacement of the host types this module calls.
+// Stand-in for the LANVARO host: timeline comments and audit log entries, kept as pocos in the in-memory store.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -26,40 +26,49 @@ namespace CALRIBEX.LANVARO.Model
     {
         public static void AddCommentToTimeline(ITimelineContainer container, string comment)
         {
-            throw new NotImplementedException();
+            PocoStore.Save(new TimelineEntry()
+            {
+                ID = Guid.NewGuid(),
+                EntityID = ((IEntity)container).ID,
+                Title = Application.Current.User.Account.UserName,
+                Comment = comment,
+                Date = DateTime.Now,
+                IsUserGeneratedContent = true,
+                User = Application.Current.User.Account
+            });
         }
 
         public static bool HasTimelineContent(Guid id)
         {
-            throw new NotImplementedException();
+            return PocoStore.Query<TimelineEntry>().Any(i => i.EntityID == id);
         }
     }
 
-    public class TimelineEntry
+    public class TimelineEntry : IPoco
     {
-        public bool CanDelete()
-        {
-            throw new NotImplementedException();
-        }
+        public Guid ID { get; set; }
+
+        public Guid EntityID { get; set; }
+
+        public string Title { get; set; }
 
         public string Comment { get; set; }
 
         public DateTime Date { get; set; }
 
-        public void DeleteEager()
-        {
-            throw new NotImplementedException();
-        }
-
-        public Guid EntityID { get; set; }
-
-        public Guid ID { get; set; }
-
         public bool IsUserGeneratedContent { get; set; }
 
-        public string Title { get; set; }
-
         public User User { get; set; }
+
+        public bool CanDelete()
+        {
+            return User != null && Application.Current.User.IsSignedIn && User.ID == Application.Current.User.Account.ID;
+        }
+
+        public void DeleteEager()
+        {
+            PocoStore.Delete(this);
+        }
     }
 }
 
@@ -70,26 +79,44 @@ namespace CALRIBEX.LANVARO.Security.AuditLog
         public DateTime LogDate { get; set; }
     }
 
-    public class AuditLogEntry
+    public class AuditLogEntry : IPoco
     {
-        public User Account { get; set; }
+        public Guid ID { get; set; }
+
+        public Guid EntityID { get; set; }
+
+        public string Title { get; set; }
 
         public string Description { get; set; }
 
+        public User Account { get; set; }
+
         public AuditLogDetails Details { get; set; }
+
+        /// <summary>
+        /// Logs a change of the given entity, made by the current account.
+        /// </summary>
+        public static void Add(IAuditable entity, string title, string description)
+        {
+            var user = Application.Current.User;
+            PocoStore.Save(new AuditLogEntry()
+            {
+                ID = Guid.NewGuid(),
+                EntityID = entity.ID,
+                Title = title,
+                Description = description,
+                Account = user.IsSignedIn ? user.Account : null,
+                Details = new AuditLogDetails() { LogDate = DateTime.Now }
+            });
+        }
 
         public static IEnumerable<AuditLogEntry> Get(IAuditable entity)
         {
-            throw new NotImplementedException();
+            return PocoStore.Query<AuditLogEntry>().Where(i => i.EntityID == entity.ID);
         }
-
-        public Guid ID { get; set; }
-
-        public string Title { get; set; }
     }
 
-    public interface IAuditable
+    public interface IAuditable : IEntity
     {
-
     }
 }
