@@ -18,6 +18,7 @@ using CALRIBEX.LANVARO.Mapping.Schema;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Model.Attribute;
 using CALRIBEX.LANVARO.Security;
+using CALRIBEX.LANVARO.Security.AuditLog;
 using CALRIBEX.LANVARO.Security.Principal;
 using CALRIBEX.LANVARO.Statistics;
 
@@ -56,6 +57,10 @@ namespace CALRIBEX.LANVARO.Model
         {
             lock (this)
             {
+                if (value is IAuditable auditable)
+                {
+                    AuditLogEntry.Add(auditable, Get(id) == null ? "Created" : "Changed", value.ToString());
+                }
                 Pending[id] = value;
                 if (flush)
                 {
