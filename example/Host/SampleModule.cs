@@ -14,6 +14,12 @@ namespace LANVARO.Example.Host
             mapping.Model.RegisterEntity<Customer>("Customers", globalSearch: true, icon: "customer");
             mapping.Model.RegisterEntity<VipCustomer>();
             mapping.Model.RegisterEntity<Country>(settings: true, globalSearch: true, icon: "country");
+
+            // jobs: the welcome package, run hourly by a process
+            mapping.Application.RegisterProcess<WelcomePackage>(System.TimeSpan.FromHours(1));
+
+            // statistics and reports: customers per city report, customer statistics and analytics, the administrator's dashboard
+            SampleStatistics.Register(mapping);
         }
     }
 }

@@ -22,13 +22,13 @@ namespace CALRIBEX.LANVARO
 
         public Task RunProcess(Guid id)
         {
-            ProcessMapping process = Mapping.Application.Processes.FirstOrDefault(i => i.ID == id) ?? throw new ObjectNotFoundException();
+            ProcessMapping process = Mapping.Application.Processes.FirstOrDefault(i => i.ID == id) ?? throw new ObjectNotFoundException("No process with this id.");
             return RunPackage(process.Package);
         }
 
         private PackageMapping GetPackage(Guid id)
         {
-            return Mapping.Application.Packages.FirstOrDefault(i => i.ID == id) ?? throw new ObjectNotFoundException();
+            return Mapping.Application.Packages.FirstOrDefault(i => i.ID == id) ?? throw new ObjectNotFoundException("No package with this id.");
         }
 
         /// <summary>
