@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading;
 using CALRIBEX.LANVARO.Extension;
 using CALRIBEX.LANVARO.Mapping;
 using LANVARO.Example.Host.Sample;
@@ -43,6 +44,11 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Ok("runPackage", new { id = (string)package["id"] });
             Assert.Equal(1, Welcomed(carl));
             Assert.Equal(1, Welcomed(bob));
+
+            // a process that is due runs by itself
+            host.Application.Mapping.Application.RegisterProcess<WelcomePackage>(TimeSpan.Zero);
+            string dora = (string)host.Call("entity", "save", new { path = "customer/00000000-0000-0000-0000-000000000000", newValues = new { name = "Dora" } }, token).Body;
+            Assert.True(SpinWait.SpinUntil(() => Welcomed(dora) == 1, 5000));
 
             Assert.Equal(404, host.Call("job", "runProcess", new { id = Guid.NewGuid() }, token).Status);
             Assert.Equal(404, host.Call("job", "runPackage", new { id = Guid.NewGuid() }, token).Status);

@@ -43,7 +43,10 @@ namespace CALRIBEX.LANVARO.Mapping
         public ProcessMapping RegisterProcess<T>(TimeSpan interval) where T : IPackage, new()
         {
             ProcessMapping process = new ProcessMapping(RegisterPackage<T>(), interval);
-            _processes.Add(process);
+            lock (_processes)
+            {
+                _processes.Add(process);
+            }
             _timer ??= new Timer(_ => RunDueProcesses(), null, 1000, 1000);
             return process;
         }
@@ -56,11 +59,14 @@ namespace CALRIBEX.LANVARO.Mapping
                 _timer.Dispose();
                 return;
             }
-            foreach (ProcessMapping process in _processes.Where(i => !i.IsRunning))
+            lock (_processes)
             {
-                if (process.GetNextRunDate(application.Variables.GetLastRunTime(process.PackageType)) <= DateTime.Now)
+                foreach (ProcessMapping process in _processes.Where(i => !i.IsRunning))
                 {
-                    application.RunPackage(process.Package);
+                    if (process.GetNextRunDate(application.Variables.GetLastRunTime(process.PackageType)) <= DateTime.Now)
+                    {
+                        application.RunPackage(process.Package);
+                    }
                 }
             }
         }
