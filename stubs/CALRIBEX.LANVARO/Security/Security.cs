@@ -3,6 +3,7 @@
 // "mail" (codes, recovery tokens) is one line on the console of the host. Tokens and codes live per Application.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
@@ -190,7 +191,8 @@ namespace CALRIBEX.LANVARO.Security.Principal
         }
     }
 
-    // an account; an entity of the model (settings class "user"), so accounts are added through the entity socket
+    // an account; an entity of the model (settings class "user"), so accounts are added through the entity socket;
+    // its sign-in methods are kept out of the model
     public class User : IEntity, ISecurityProfile
     {
         private byte[] salt;
@@ -216,11 +218,13 @@ namespace CALRIBEX.LANVARO.Security.Principal
 
         public override string ToString() => UserName;
 
+        [Browsable(false)]
         public static User GetByUsername(string username)
         {
             return EntityStore.Query(typeof(User)).Cast<User>().AsEnumerable().FirstOrDefault(i => string.Equals(i.UserName, username, StringComparison.OrdinalIgnoreCase));
         }
 
+        [Browsable(false)]
         public static User GetByUsernameAndPassword(string username, string password)
         {
             User user = GetByUsername(username);
@@ -229,6 +233,7 @@ namespace CALRIBEX.LANVARO.Security.Principal
 
         private static byte[] Hash(string password, byte[] salt) => Rfc2898DeriveBytes.Pbkdf2(password, salt, 10000, HashAlgorithmName.SHA256, 32);
 
+        [Browsable(false)]
         public void ChangePassword(string password)
         {
             salt = RandomNumberGenerator.GetBytes(16);
@@ -258,17 +263,20 @@ namespace CALRIBEX.LANVARO.Security.Principal
         // no password set yet, or past its expiry date
         public bool IsExpired() => hash == null || (ExpiresOn.HasValue && ExpiresOn.Value <= DateTime.Now);
 
+        [Browsable(false)]
         public void OnLoginSuccess()
         {
             LastSignin = DateTime.Now;
             EntityHelper.Save(this, true);
         }
 
+        [Browsable(false)]
         public void Recover()
         {
             Mail("recovery token " + KeyIssuerStore.Issue("recovery", ID, KeyIssuerStore.Lifetime));
         }
 
+        [Browsable(false)]
         public void SendOTPToken(int otp)
         {
             Mail("sign-in code " + otp);
