@@ -69,15 +69,15 @@ namespace CALRIBEX.LANVARO.UI.Tests
             var rows = (JArray)Ok("grid", "queryAll", new { path = "customer", settings = new { } });
             Assert.Equal(4, rows.Count);
             var carla = Load((string)rows.First(r => (string)r["label"] == "Carla")["id"]);
-            Assert.Equal("Leiden", (string)carla["City"]);
-            Assert.Equal(new DateTime(2021, 2, 3), (DateTime)carla["Since"]);
-            Assert.Equal(2, (int)carla["Kind"]);
-            Assert.Equal(new[] { "a", "b" }, carla["Tags"].Select(t => (string)t));
-            Assert.Equal(country, (string)carla["Country"]);
-            Assert.Equal(country, (string)Load((string)rows.First(r => (string)r["label"] == "Dirk")["id"])["Country"]);
+            Assert.Equal("Leiden", (string)carla["city"]);
+            Assert.Equal(new DateTime(2021, 2, 3), (DateTime)carla["since"]);
+            Assert.Equal(2, (int)carla["kind"]);
+            Assert.Equal(new[] { "a", "b" }, carla["tags"].Select(t => (string)t));
+            Assert.Equal(country, (string)carla["country"]);
+            Assert.Equal(country, (string)Load((string)rows.First(r => (string)r["label"] == "Dirk")["id"])["country"]);
             var changedAnna = Load(anna);
-            Assert.Equal("Rotterdam", (string)changedAnna["City"]);
-            Assert.Equal(JTokenType.Null, changedAnna["Country"].Type);
+            Assert.Equal("Rotterdam", (string)changedAnna["city"]);
+            Assert.Equal(JTokenType.Null, changedAnna["country"].Type);
             Assert.DoesNotContain(rows, r => r.ToString().Contains("Nowhere"));
         }
     }

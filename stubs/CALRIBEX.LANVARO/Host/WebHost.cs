@@ -82,7 +82,7 @@ namespace CALRIBEX.LANVARO.Host
     {
         public static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings
         {
-            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy() },
+            ContractResolver = new DefaultContractResolver { NamingStrategy = new CamelCaseNamingStrategy { ProcessDictionaryKeys = true } },
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
             Converters = { new ContentPointerConverter() }
         };
