@@ -48,7 +48,7 @@ namespace LANVARO.Example.Host.Sample
 
         public Country Country { get; set; }
 
-        [EntityImageRestrictions(AllowedFileTypes = new[] { "png", "jpg" })]
+        [EntityImageRestrictions(MinWidth = 64, MinHeight = 64, MaxSize = 1048576)]
         public EntityImage Logo { get; set; }
 
         /// <summary>An instance method: sets the kind and country, tags the customer with the subject and shows it again.</summary>
