@@ -1,6 +1,7 @@
 // Stand-in for the LANVARO host: an uploaded file (image or not) with its original, optimized, thumbnail and scaled bytes.
 using System;
 using System.Collections.Concurrent;
+using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using CALRIBEX.LANVARO.Model.ImageProcessing;
 using SkiaSharp;
@@ -45,6 +46,7 @@ namespace CALRIBEX.LANVARO.Model
 
         public byte[] Thumbnail { get; set; }
 
+        [Browsable(false)]
         public void Save()
         {
             EntityHelper.Save(this, true);
