@@ -595,7 +595,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             }
             if (widget == null)
             {
-                widget = _widgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderByDescending(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
+                widget = _widgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderBy(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
             }
             if (widget == null && !string.IsNullOrEmpty(propertyContext))
             {
@@ -617,7 +617,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             }
             if (widget == null)
             {
-                widget = _collectionWidgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderByDescending(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
+                widget = _collectionWidgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderBy(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
             }
             if (widget == null && !string.IsNullOrEmpty(propertyContext))
             {
@@ -639,7 +639,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             }
             if (widget == null)
             {
-                widget = _primaryCollectionWidgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderByDescending(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
+                widget = _primaryCollectionWidgets.Where(i => string.Equals(i.PropertyContext, propertyContext) && ReflectionHelper.Inherits(contentType, i.ServedType)).OrderBy(i => ReflectionHelper.AmountOfBaseClasses(contentType, i.ServedType)).FirstOrDefault();
             }
             if (widget == null && !string.IsNullOrEmpty(propertyContext))
             {
