@@ -1,6 +1,5 @@
 // Stand-in for the LANVARO host: the HTTP host (System.Net.HttpListener) that routes requests to the registered Apis and sockets.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Reflection;

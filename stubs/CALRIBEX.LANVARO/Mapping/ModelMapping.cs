@@ -20,7 +20,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using System.Dynamic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
@@ -29,18 +28,10 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using CALRIBEX.LANVARO.API;
-using CALRIBEX.LANVARO.API.Request;
-using CALRIBEX.LANVARO.EntityServices.MQL;
-using CALRIBEX.LANVARO.Model.ImageProcessing;
-using CALRIBEX.LANVARO.Config;
-using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Mapping.Schema;
 using CALRIBEX.LANVARO.Model;
 using CALRIBEX.LANVARO.Model.Attribute;
-using CALRIBEX.LANVARO.Security;
 using CALRIBEX.LANVARO.Security.Principal;
-using CALRIBEX.LANVARO.Statistics;
 
 
 namespace CALRIBEX.LANVARO.Mapping

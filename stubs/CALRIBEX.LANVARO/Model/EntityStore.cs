@@ -7,20 +7,9 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading.Tasks;
-using CALRIBEX.LANVARO.API;
-using CALRIBEX.LANVARO.API.Request;
-using CALRIBEX.LANVARO.EntityServices.MQL;
-using CALRIBEX.LANVARO.Model.ImageProcessing;
-using CALRIBEX.LANVARO.Config;
 using CALRIBEX.LANVARO.Mapping;
-using CALRIBEX.LANVARO.Mapping.Schema;
-using CALRIBEX.LANVARO.Model;
-using CALRIBEX.LANVARO.Model.Attribute;
-using CALRIBEX.LANVARO.Security;
 using CALRIBEX.LANVARO.Security.AuditLog;
 using CALRIBEX.LANVARO.Security.Principal;
-using CALRIBEX.LANVARO.Statistics;
 
 namespace CALRIBEX.LANVARO.Model
 {

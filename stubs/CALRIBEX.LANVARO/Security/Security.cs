@@ -10,7 +10,6 @@ using System.Security.Cryptography;
 using CALRIBEX.LANVARO.Adapter;
 using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Model;
-using CALRIBEX.LANVARO.Security;
 using CALRIBEX.LANVARO.Security.KeyIssuer;
 using CALRIBEX.LANVARO.Security.Principal;
 
