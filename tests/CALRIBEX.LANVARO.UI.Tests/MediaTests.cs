@@ -109,7 +109,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Upload("other.png", png);
             var anna = (string)host.Call("entity", "save", new { path = "customer/" + EntityTests.Empty, newValues = new { name = "Anna", logo } }, token).Body;
 
-            Assert.Contains(Ok("query", new { path = "customer/" + anna + "/logo" }), i => (string)i["id"] == logo && (bool)i["isImage"]);
+            Assert.Collection(Ok("query", new { path = "customer/" + anna + "/logo" }), i => Assert.True((string)i["id"] == logo && (bool)i["isImage"]));
             Assert.Empty(Ok("query", new { path = "customer/" + EntityTests.Empty + "/logo" }));
 
             var restrictions = Ok("getImageRestrictions", new { pointer = "customer/" + anna + "/logo" });

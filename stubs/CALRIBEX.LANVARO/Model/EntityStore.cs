@@ -469,15 +469,16 @@ namespace CALRIBEX.LANVARO.Model
             return pointer.HasNavigationPath ? pointer.Mapping.GetValue(instance, pointer.NavigationPath.ToString()) : instance;
         }
 
-        // the items a collection pointer names: the members of a stored instance's collection, else every stored object of the class;
+        // the items a pointer names: the related value or collection members of a stored instance, else every stored object of the class;
         // without all, archived ones are left out; then the quick search, the order by label and (paged) skip and take
         private static List<object> Items(ContentPointer pointer, QuerySettings settings, bool all, bool paged)
         {
             Ensure(Application.Current.User.CanRead(pointer), pointer);
             IEnumerable<object> items;
-            if (pointer.IsStored && pointer.HasNavigationPath && pointer.NavigationMapping is RelatedCollectionBase)
+            if (pointer.IsStored && pointer.HasNavigationPath && pointer.NavigationMapping is Relation)
             {
-                items = ((pointer.Mapping.GetValue(LoadStored(pointer), pointer.NavigationPath.ToString()) as IEnumerable) ?? new object[0]).Cast<object>();
+                object value = pointer.Mapping.GetValue(LoadStored(pointer), pointer.NavigationPath.ToString());
+                items = value == null ? new object[0] : pointer.NavigationMapping is RelatedCollectionBase ? ((IEnumerable)value).Cast<object>() : new[] { value };
             }
             else
             {
