@@ -48,6 +48,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
                 Assert.EndsWith("api/socket", (string)manifest["socket"]["url"]);
                 Assert.Equal("/assets/calribex.lanvaro.ui/template/app.js", (string)manifest["app"]["src"]);
                 Assert.Equal("/", (string)manifest["app"]["baseUrl"]);
+                Assert.Equal(200, (int)host.Get((string)manifest["app"]["src"]).StatusCode);
             }
         }
 
