@@ -64,6 +64,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
         {
             var created = "name,city,since,kind,tags,country\nCarla,Leiden,2021-02-03,2,a;b,Netherlands\nDirk,Gouda,,0,," + country + "\n";
             Ok("export", "import", new { path = "customer", data = Convert.ToBase64String(Encoding.UTF8.GetBytes(created)) });
+            Assert.Equal(401, host.Call("lanvaro", "change", new { token = "wrong", password = "Secret123" }).Status);
             var changed = "id,city,country\n" + anna + ",Rotterdam,\n" + Guid.NewGuid() + ",Nowhere,\n";
             Ok("export", "import", new { path = "customer", data = Convert.ToBase64String(Encoding.UTF8.GetBytes(changed)) });
             var rows = (JArray)Ok("grid", "queryAll", new { path = "customer", settings = new { } });
@@ -74,7 +75,10 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.Equal(2, (int)carla["kind"]);
             Assert.Equal(new[] { "a", "b" }, carla["tags"].Select(t => (string)t));
             Assert.Equal(country, (string)carla["country"]);
-            Assert.Equal(country, (string)Load((string)rows.First(r => (string)r["label"] == "Dirk")["id"])["country"]);
+            var dirk = Load((string)rows.First(r => (string)r["label"] == "Dirk")["id"]);
+            Assert.Equal(country, (string)dirk["country"]);
+            Assert.Equal(JTokenType.Null, dirk["since"].Type);
+            Assert.Empty(dirk["tags"]);
             var changedAnna = Load(anna);
             Assert.Equal("Rotterdam", (string)changedAnna["city"]);
             Assert.Equal(JTokenType.Null, changedAnna["country"].Type);

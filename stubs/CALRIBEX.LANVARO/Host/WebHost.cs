@@ -268,11 +268,23 @@ namespace CALRIBEX.LANVARO.Host
                 return token.ToObject(p.ParameterType, serializer);
             }).ToArray();
 
-            var result = method.Invoke(Activator.CreateInstance(socket.Type), values);
-            if (result is Task task)
+            // the call is one unit of work: kept when it succeeds, dropped when it throws
+            StoreData.BeginWork();
+            object result;
+            try
             {
-                await task;
-                result = method.ReturnType.IsGenericType ? method.ReturnType.GetProperty("Result").GetValue(task) : null;
+                result = method.Invoke(Activator.CreateInstance(socket.Type), values);
+                if (result is Task task)
+                {
+                    await task;
+                    result = method.ReturnType.IsGenericType ? method.ReturnType.GetProperty("Result").GetValue(task) : null;
+                }
+                EntityStore.Flush();
+            }
+            catch (Exception)
+            {
+                EntityStore.Rollback();
+                throw;
             }
 
             if (result is FileContent file)

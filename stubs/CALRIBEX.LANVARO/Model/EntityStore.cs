@@ -7,6 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Security.AuditLog;
 using CALRIBEX.LANVARO.Security.Principal;
@@ -14,13 +15,23 @@ using CALRIBEX.LANVARO.Security.Principal;
 namespace CALRIBEX.LANVARO.Model
 {
     // The in-memory store of one Application: entities and pocos by id. Saves wait in Pending until Flush; Rollback drops them.
+    // Pending is the current unit of work's (one socket call, see BeginWork), else the application's.
     internal class StoreData
     {
         private static readonly ConditionalWeakTable<Application, StoreData> stores = new ConditionalWeakTable<Application, StoreData>();
 
+        private static readonly AsyncLocal<Dictionary<Guid, object>> work = new AsyncLocal<Dictionary<Guid, object>>();
+
+        private readonly Dictionary<Guid, object> pending = new Dictionary<Guid, object>();
+
         public readonly Dictionary<Guid, object> Saved = new Dictionary<Guid, object>();
 
-        public readonly Dictionary<Guid, object> Pending = new Dictionary<Guid, object>();
+        public Dictionary<Guid, object> Pending => work.Value ?? pending;
+
+        public static void BeginWork()
+        {
+            work.Value = new Dictionary<Guid, object>();
+        }
 
         public bool IsConfigured;
 
@@ -116,7 +127,7 @@ namespace CALRIBEX.LANVARO.Model
             Type u = Nullable.GetUnderlyingType(type) ?? type;
             if (value is string s && s.Length == 0 && u != typeof(string))
             {
-                value = null;
+                value = typeof(IEnumerable).IsAssignableFrom(u) ? new object[0] : null;
             }
             if (value == null)
             {
@@ -571,9 +582,10 @@ namespace CALRIBEX.LANVARO.Model
 
     public static class ValueConverter
     {
+        /// <summary>The value of a CSV cell as the type; an empty cell is null (SetDirtyValue makes it the member's default).</summary>
         public static object FromStringValue(Type type, string value)
         {
-            return StoreData.Convert(type, value);
+            return string.IsNullOrEmpty(value) && type != typeof(string) ? null : StoreData.Convert(type, value);
         }
 
         /// <summary>The plain value to write: an entity as its id, a date as ISO 8601, a list joined by ';', anything else as it is.</summary>
