@@ -28,12 +28,12 @@ namespace CALRIBEX.LANVARO.Model
 
         public Dictionary<Guid, object> Pending => work.Value ?? pending;
 
+        public bool IsConfigured;
+
         public static void BeginWork()
         {
             work.Value = new Dictionary<Guid, object>();
         }
-
-        public bool IsConfigured;
 
         public static StoreData Current => stores.GetValue(Application.Current, a => new StoreData());
 
