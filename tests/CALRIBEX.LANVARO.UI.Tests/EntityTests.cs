@@ -141,6 +141,9 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.Equal(new[] { "Netherlands" }, Ok("label", "query", new { path = "customer", property = "country", searchString = "neth" }).Select(i => (string)i["label"]));
             Assert.Equal(new[] { "Amsterdam", "Utrecht" }, Ok("label", "query", new { path = "customer", property = "city", searchString = "" }).Select(i => (string)i["value"]));
             Assert.Equal(new[] { "gold", "north", "silver" }, Ok("label", "query", new { path = "customer", property = "tags", searchString = "" }).Select(i => (string)i["value"]));
+            Save("customer/" + Empty, new { name = "Carla", city = "Amsterdam", tags = new[] { "gold" } });
+            Assert.Equal(new[] { "Amsterdam" }, Ok("label", "query", new { path = "customer", property = "city", searchString = "am" }).Select(i => (string)i["value"]));
+            Assert.Equal(new[] { "gold", "silver" }, Ok("label", "query", new { path = "customer", property = "tags", searchString = "L" }).Select(i => (string)i["value"]));
         }
 
         [Fact]

@@ -65,10 +65,11 @@ namespace CALRIBEX.LANVARO.UI.Tests
             var created = "name,city,since,kind,tags,country\nCarla,Leiden,2021-02-03,2,a;b,Netherlands\nDirk,Gouda,,0,," + country + "\n";
             Ok("export", "import", new { path = "customer", data = Convert.ToBase64String(Encoding.UTF8.GetBytes(created)) });
             Assert.Equal(401, host.Call("lanvaro", "change", new { token = "wrong", password = "Secret123" }).Status);
-            var changed = "id,city,country\n" + anna + ",Rotterdam,\n" + Guid.NewGuid() + ",Nowhere,\n";
+            var changed = "id,city,country\n" + anna + ",Rotterdam,\n" + Guid.NewGuid() + ",Nowhere,\n,Haarlem,\n";
             Ok("export", "import", new { path = "customer", data = Convert.ToBase64String(Encoding.UTF8.GetBytes(changed)) });
             var rows = (JArray)Ok("grid", "queryAll", new { path = "customer", settings = new { } });
-            Assert.Equal(4, rows.Count);
+            Assert.Equal(5, rows.Count);
+            Assert.Contains(rows, r => (string)r["properties"]["city"] == "Haarlem");
             var carla = Load((string)rows.First(r => (string)r["label"] == "Carla")["id"]);
             Assert.Equal("Leiden", (string)carla["city"]);
             Assert.Equal(new DateTime(2021, 2, 3), (DateTime)carla["since"]);

@@ -18,13 +18,16 @@ namespace CALRIBEX.LANVARO.UI.Tests
                 web.RegisterWidget<Customer>("~/template/widget/customer.vue", null, false);
                 Assert.Equal("customer_customer", web.GetSingleWidget(typeof(VipCustomer)).Name);
                 web.RegisterWidget<VipCustomer>("~/template/widget/vip.compact.vue", "compact", false);
-                Assert.Equal("vip_compact_vipcustomer", web.GetSingleWidget(typeof(VipCustomer), "other").Name);
+                Assert.Equal("vip_compact_vipcustomer", web.GetSingleWidget(typeof(VipCustomer), "compact").Name);
+                Assert.Equal("customer_customer", web.GetSingleWidget(typeof(VipCustomer), "other").Name);
                 Assert.Equal("customer_customer", web.GetSingleWidget(typeof(Customer), "compact").Name);
 
                 Assert.Equal("list-count_object", web.GetCollectionWidget(typeof(Customer), "count").Name);
                 Assert.Equal("list-table_object", web.GetCollectionWidget(typeof(Customer), "other").Name);
                 web.RegisterCollectionWidget<Customer>("~/template/widget/customers.vue", null, false);
                 Assert.Equal("customers_customer", web.GetCollectionWidget(typeof(VipCustomer), null).Name);
+                web.RegisterCollectionWidget<Customer>("~/template/widget/customers.compact.vue", "compact", false);
+                Assert.Equal("customers_customer", web.GetCollectionWidget(typeof(Customer), "other").Name);
 
                 Assert.Equal("list-string_profile_string", web.GetPrimaryCollectionWidget(typeof(string), "profile").Name);
                 Assert.Equal("list-string_string", web.GetPrimaryCollectionWidget(typeof(string), "other").Name);

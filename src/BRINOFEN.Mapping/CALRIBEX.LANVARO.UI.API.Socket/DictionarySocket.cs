@@ -11,6 +11,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public KeyValueItem Load(Guid id)
         {
             var entity = EntityStore.Load(id);
+            Application.Current.User.EnsureCanRead(entity.GetPointer());
             return GetItem(entity);
         }
 

@@ -37,6 +37,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 using (var streamWriter = new CsvWriter(memoryStream, CultureInfo.InvariantCulture, false))
                 {
                     streamWriter.WriteRecords(items);
+                    streamWriter.Flush();
                     var text = memoryStream.ToString();
 
                     byte[] contents = Encoding.UTF8.GetBytes(text);
@@ -82,7 +83,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                         {
                             IDictionary<string, object> newRow = (IDictionary<string, object>)item;
                             IEntity entity = null;
-                            if (newRow.ContainsKey("id"))
+                            if (newRow.ContainsKey("id") && !string.IsNullOrEmpty(newRow["id"]?.ToString()))
                             {
                                 Guid id = Guid.Parse(newRow["id"].ToString());
                                 if (EntityStore.Exists(id))

@@ -55,8 +55,11 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             {
                 foreach (Path column in columns)
                 {
-                    string value =  pointer.NavigationClass.GetStringValue(instance, column);
-                    newColumns.Add(column.ToString().ToCamelCase(), value);
+                    if (Application.Current.User.CanRead(pointer.GetPointer(column)))
+                    {
+                        string value =  pointer.NavigationClass.GetStringValue(instance, column);
+                        newColumns.Add(column.ToString().ToCamelCase(), value);
+                    }
                 }
             }
             return result;
@@ -195,6 +198,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             foreach (Guid id in ids)
             {
                 var item = EntityStore.Load(id);
+                Application.Current.User.EnsureCanRead(item.GetPointer());
                 TabularItem tableItem = GetItem(pointer, item, columns);
                 result.Add(tableItem);
             }
@@ -240,6 +244,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public TabularItem Load(string path)
         {
             ContentPointer pointer = ContentPointer.Parse(path);
+            Application.Current.User.EnsureCanRead(pointer);
             var columns = pointer.NavigationClass.GetDefaultOutput();
             if (pointer.NavigationClass.IsPocoType)
             {

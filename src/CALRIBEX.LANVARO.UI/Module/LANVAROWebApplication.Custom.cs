@@ -591,7 +591,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             }
             if (widget == null)
             {
-                widget = _widgets.Where(i => contentType == i.ServedType).LastOrDefault();
+                widget = _widgets.Where(i => string.IsNullOrEmpty(i.PropertyContext) && contentType == i.ServedType).LastOrDefault();
             }
             if (widget == null)
             {
@@ -613,7 +613,7 @@ namespace CALRIBEX.LANVARO.UI.Module
             }
             if (widget == null)
             {
-                widget = _collectionWidgets.Where(i => contentType == i.ServedType).LastOrDefault();
+                widget = _collectionWidgets.Where(i => string.IsNullOrEmpty(i.PropertyContext) && contentType == i.ServedType).LastOrDefault();
             }
             if (widget == null)
             {

@@ -1,5 +1,6 @@
 using CALRIBEX.LANVARO.Mapping;
 using CALRIBEX.LANVARO.Model;
+using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Linq;
@@ -41,9 +42,9 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
 			List<LabelValueItem> ret = new List<LabelValueItem>();
 			Path path = pointer.NavigationPath;
-			foreach (object r in q.Select(path.ToString()))
+			foreach (object r in q.Select(path.ToString()).Distinct())
 			{
-				if (r != null)
+				if (r != null && r.ToString().Contains(searchString ?? string.Empty, StringComparison.OrdinalIgnoreCase))
 				{
 					LabelValueItem item = new LabelValueItem();
 					item.Label = r.ToString();
@@ -61,9 +62,9 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
 			List<LabelValueItem> ret = new List<LabelValueItem>();
 			Path path = pointer.NavigationPath;
-			foreach (object enumarable in q.SelectMany(path.ToString()))
+			foreach (object enumarable in q.SelectMany(path.ToString()).Distinct())
 			{
-				if (enumarable != null)
+				if (enumarable != null && enumarable.ToString().Contains(searchString ?? string.Empty, StringComparison.OrdinalIgnoreCase))
 				{
 					LabelValueItem item = new LabelValueItem();
 					item.Label = enumarable.ToString();
@@ -82,7 +83,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 			q = q.QuickSearch(searchString);
 
 			List<LabelValueItem> ret = new List<LabelValueItem>();
-			foreach (var item in q.Select(pointer.NavigationMapping.Name))
+			foreach (var item in q.Select(pointer.NavigationMapping.Name).Distinct())
 			{
 				if (item != null)
 				{
