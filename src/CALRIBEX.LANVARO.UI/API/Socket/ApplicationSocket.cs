@@ -174,9 +174,9 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 response.Models.AddRange(info);
 
                 response.AddValidationRequirement("email", "^[\\w-]+(\\.[\\w-]+)*@([a-z0-9-]+(\\.[a-z0-9-]+)*?\\.[a-z]{2,6}|(\\d{1,3}\\.){3}\\d{1,3})(:\\d{4})?$", "Invalid emailaddress");
-                foreach (BrandingMapping.IconLibrary itor in Output.Application.Current.Mapping.Branding.GetIconLibraries())
+                foreach (BrandingMapping.IconLibrary iconLibrary in Output.Application.Current.Mapping.Branding.GetIconLibraries())
                 {
-                    response.Branding.IconLibraries.Add(itor.Name, Output.Application.Current.ResolveUrl(itor.Url));
+                    response.Branding.IconLibraries.Add(iconLibrary.Name, Output.Application.Current.ResolveUrl(iconLibrary.Url));
                 }
                 response.Mql = new MQLConfiguration();
                 response.Mql.Operators = Output.Application.Current.Mapping.MQL.GetConfiguration();
@@ -566,24 +566,24 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public GeneratedToken Change(string token, string password)
         {
             EntityStore.Rollback();
-            ISecurityProfile validationToken = KeyIssuerStore.GetSigninInformation(new AuthenticationToken(token));
-            if (validationToken == null || !validationToken.IsAllowedLogin())
+            ISecurityProfile profile = KeyIssuerStore.GetSigninInformation(new AuthenticationToken(token));
+            if (profile == null || !profile.IsAllowedLogin())
             {
                 throw new AccountNotExistException();
             }
-            User user = EntityStore.Load<User>(validationToken.ID);
+            User user = EntityStore.Load<User>(profile.ID);
             user.ChangePassword(password);
             EntityStore.Flush();
             return KeyIssuerStore.GenerateToken("user", user.GetSecurityProfile());
         }
         public GeneratedToken RefreshAccessToken(string tokenString)
         {
-            ISecurityProfile token = KeyIssuerStore.GetSigninInformation(new AuthenticationToken(tokenString));
-            if (token == null || !token.IsAllowedLogin())
+            ISecurityProfile profile = KeyIssuerStore.GetSigninInformation(new AuthenticationToken(tokenString));
+            if (profile == null || !profile.IsAllowedLogin())
             {
                 throw new AccountNotExistException();
             }
-            return KeyIssuerStore.GenerateToken("user", token);
+            return KeyIssuerStore.GenerateToken("user", profile);
         }
 
         public AnalyticsResponse GetAnalytics(ContentPointer pointer)

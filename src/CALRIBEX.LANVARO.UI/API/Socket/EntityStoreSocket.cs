@@ -71,48 +71,48 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             {
                 instanceOfContainer = EntityStore.Load(pointer.Identifier);
             }
-            var result = new InvokactionResponse();
-            var invokationResult = method.Invoke(
+            var result = new InvocationResponse();
+            var invocationResult = method.Invoke(
                 instanceOfContainer,
                 values
             );
-            if (invokationResult is Task)
+            if (invocationResult is Task)
             {
-                return invokationResult;
+                return invocationResult;
             }
-            if (invokationResult is FileContent)
+            if (invocationResult is FileContent)
             {
-                result.Type = InvokactionResponseType.Binary;
-                result.Result = invokationResult;
+                result.Type = InvocationResponseType.Binary;
+                result.Result = invocationResult;
             }
-            else if (invokationResult is ContentPointer)
+            else if (invocationResult is ContentPointer)
             {
-                result.Type = InvokactionResponseType.Redirect;
-                result.Result = (invokationResult as ContentPointer).ToString();
+                result.Type = InvocationResponseType.Redirect;
+                result.Result = (invocationResult as ContentPointer).ToString();
             }
-            else if (invokationResult is IEntity)
+            else if (invocationResult is IEntity)
             {
-                IEntity instance = invokationResult as IEntity;
-                result.Type = InvokactionResponseType.Redirect;
+                IEntity instance = invocationResult as IEntity;
+                result.Type = InvocationResponseType.Redirect;
                 result.Result = instance.ID;
             }
-            else if (invokationResult is Uri)
+            else if (invocationResult is Uri)
             {
-                result.Type = InvokactionResponseType.Url;
-                result.Result = invokationResult.ToString();
+                result.Type = InvocationResponseType.Url;
+                result.Result = invocationResult.ToString();
             }
 
             return result;
         }
 
-        public class InvokactionResponse
+        public class InvocationResponse
         {
-            public InvokactionResponseType Type { get; set; }
+            public InvocationResponseType Type { get; set; }
 
             public object Result { get; set; }
         }
 
-        public enum InvokactionResponseType
+        public enum InvocationResponseType
         {
             Default,
             Binary,

@@ -32,13 +32,13 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 }
                 items.Add(newItem);
             }
-            using (var memoryStream = new StringWriter())
+            using (var stringWriter = new StringWriter())
             {
-                using (var streamWriter = new CsvWriter(memoryStream, CultureInfo.InvariantCulture, false))
+                using (var csvWriter = new CsvWriter(stringWriter, CultureInfo.InvariantCulture, false))
                 {
-                    streamWriter.WriteRecords(items);
-                    streamWriter.Flush();
-                    var text = memoryStream.ToString();
+                    csvWriter.WriteRecords(items);
+                    csvWriter.Flush();
+                    var text = stringWriter.ToString();
 
                     byte[] contents = Encoding.UTF8.GetBytes(text);
                     return new FileContent(
@@ -78,8 +78,8 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 {
                     using (var csv = new CsvReader(readStream, CultureInfo.InvariantCulture, false))
                     {
-                        IEnumerable<dynamic> row = csv.GetRecords<dynamic>();
-                        foreach (var item in row)
+                        IEnumerable<dynamic> rows = csv.GetRecords<dynamic>();
+                        foreach (var item in rows)
                         {
                             IDictionary<string, object> newRow = (IDictionary<string, object>)item;
                             IEntity entity = null;

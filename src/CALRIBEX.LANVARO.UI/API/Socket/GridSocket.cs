@@ -297,13 +297,13 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 !string.IsNullOrEmpty(pointer.NavigationClass.Artwork)
             ;
             result.IsNavigatable = pointer.NavigationClass.IsPersistent;
-            foreach (Path path1 in pointer.NavigationClass.GetDefaultOutput())
+            foreach (Path columnPath in pointer.NavigationClass.GetDefaultOutput())
             {
-                ContentPointer subPointer = pointer.GetPointer(path1);
+                ContentPointer subPointer = pointer.GetPointer(columnPath);
                 if (Application.Current.User.CanRead(subPointer))
                 {
                     TabularMetaColumn column = new TabularMetaColumn();
-                    column.Name = path1.ToString().ToCamelCase();
+                    column.Name = columnPath.ToString().ToCamelCase();
                     column.Label = subPointer.NavigationMapping.Label;
                     column.Type = subPointer.NavigationMapping.ContentType.Name.ToLower();
                     result.AdditionalColumns.Add(column);

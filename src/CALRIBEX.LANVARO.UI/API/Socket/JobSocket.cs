@@ -54,13 +54,13 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public IEnumerable<PackageMeta> GetPackages()
         {
             List<PackageMeta> metas = new List<PackageMeta>();
-            foreach (var process in Application.Current.Mapping.Application.Packages)
+            foreach (var package in Application.Current.Mapping.Application.Packages)
             {
                 metas.Add(new PackageMeta()
                 {
-                    ID = process.ID,
-                    Name = process.Type.Name,
-                    IsRunning = Application.Current.IsPackageRunning(process.ID),
+                    ID = package.ID,
+                    Name = package.Type.Name,
+                    IsRunning = Application.Current.IsPackageRunning(package.ID),
                 });
             }
             return metas.OrderBy(i => i.Name);

@@ -62,13 +62,13 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
 			List<LabelValueItem> ret = new List<LabelValueItem>();
 			Path path = pointer.NavigationPath;
-			foreach (object enumarable in q.SelectMany(path.ToString()).Distinct())
+			foreach (object value in q.SelectMany(path.ToString()).Distinct())
 			{
-				if (enumarable != null && enumarable.ToString().Contains(searchString ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+				if (value != null && value.ToString().Contains(searchString ?? string.Empty, StringComparison.OrdinalIgnoreCase))
 				{
 					LabelValueItem item = new LabelValueItem();
-					item.Label = enumarable.ToString();
-					item.Value = enumarable.ToString();
+					item.Label = value.ToString();
+					item.Value = value.ToString();
 
 					ret.Add(item);
 				}

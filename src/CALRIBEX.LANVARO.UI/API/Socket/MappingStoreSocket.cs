@@ -1007,7 +1007,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                 foreach (var item in pointer.NavigationClass.Properties)
                 {
-                    ObjectTreeMetaProperty property = GeMetaItemProperty(pointer, item);
+                    ObjectTreeMetaProperty property = GetMetaItemProperty(pointer, item);
 
                     if (property != null)
                     {
@@ -1025,12 +1025,12 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 }
             }
 
-            private static ObjectTreeMetaProperty GeMetaItemProperty(Mapping.ContentPointer pointer, Mapping.Property item)
+            private static ObjectTreeMetaProperty GetMetaItemProperty(Mapping.ContentPointer pointer, Mapping.Property item)
             {
                 LANVAROWebApplication wa = Application.Current.ResolveModule<LANVAROWebApplication>();
-                Mapping.ContentPointer itemPoiter = pointer.GetPointer(item.Name);
+                Mapping.ContentPointer itemPointer = pointer.GetPointer(item.Name);
 
-                if (Application.Current.User.CanRead(itemPoiter) && itemPoiter.MappingType != Mapping.MappingType.BeginWith)
+                if (Application.Current.User.CanRead(itemPointer) && itemPointer.MappingType != Mapping.MappingType.BeginWith)
                 {
                     ObjectTreeMetaProperty property = null;
 
@@ -1124,7 +1124,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                         property.Availability.Value = item.ConditionalAvailability.Value;
                     }
 
-                    property.IsWritable = Application.Current.User.CanWrite(itemPoiter);
+                    property.IsWritable = Application.Current.User.CanWrite(itemPointer);
 
                     return property;
                 }
@@ -1155,9 +1155,9 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                     foreach (Mapping.PropertyParameterMapping item in mapping.Properties)
                     {
-                        Mapping.ContentPointer itemPoiter = pointer.GetPointer(item.Name);
+                        Mapping.ContentPointer itemPointer = pointer.GetPointer(item.Name);
 
-                        if (itemPoiter.MappingType != Mapping.MappingType.BeginWith)
+                        if (itemPointer.MappingType != Mapping.MappingType.BeginWith)
                         {
                             ObjectTreeMetaProperty property = null;
 

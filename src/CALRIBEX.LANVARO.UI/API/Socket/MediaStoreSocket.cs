@@ -128,9 +128,9 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
         public FileContent Download(List<Guid> ids)
         {
-            using (var fs = new MemoryStream())
+            using (var memoryStream = new MemoryStream())
             {
-                using (var zip = new ZipArchive(fs, ZipArchiveMode.Create, true))
+                using (var zip = new ZipArchive(memoryStream, ZipArchiveMode.Create, true))
                 {
                     if (ids.Count == 1)
                     {
@@ -161,7 +161,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                     }
                 }
 
-                return new FileContent("afbeeldingen.zip", fs.ToArray());
+                return new FileContent("afbeeldingen.zip", memoryStream.ToArray());
             }
         }
 
