@@ -14,7 +14,7 @@ namespace CALRIBEX.LANVARO.UI.API
             var module = Application.Current.ResolveModule<WebApplication>(true);
             var name = Path.GetFileNameWithoutExtension(context.Request.OriginalUrl);
             if (string.IsNullOrEmpty(name))
-                name = "lanvaro";
+                name = WebApplication.DEFAULT_APPLICATION_NAME;
             var path = module.GetApplication(name);
             if (!string.IsNullOrEmpty(path))
             {

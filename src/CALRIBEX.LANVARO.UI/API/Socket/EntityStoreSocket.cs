@@ -196,7 +196,6 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                     }
                     else if (property is PrimaryRelatedCollection)
                     {
-                        var ptr = pointer.GetPointer(property.Name);
                         object value = null;
                         if (instance != null)
                         {

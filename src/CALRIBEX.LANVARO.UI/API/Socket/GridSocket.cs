@@ -42,7 +42,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             if (instance is IUrlContainer)
             {
                 var urlContainer = instance as IUrlContainer;
-                result.PreviewUrl = (urlContainer).GetUrl();
+                result.PreviewUrl = urlContainer.GetUrl();
             }
             if (instance is IImageContainer)
             {

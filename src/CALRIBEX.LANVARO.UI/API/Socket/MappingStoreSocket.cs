@@ -51,7 +51,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 {
                     if (i.ModuleItem.IsModule)
                     {
-                        context.EnvironmentPath = (i.Path).ToString();
+                        context.EnvironmentPath = i.Path.ToString();
                     }
                 }
             }
@@ -147,7 +147,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 {
                     if (Application.Current.User.CanExecute(mp))
                     {
-                        context.Methods.Add(new CALRIBEX.LANVARO.UI.API.Socket.MappingStoreSocket.Method
+                        context.Methods.Add(new Method
                         {
                             GroupName = method.GroupName,
                             IsBinary = method.IsBinaryResponse,
@@ -410,7 +410,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             LANVAROWebApplication wa = Application.Current.ResolveModule<LANVAROWebApplication>();
             Property property = new Property();
 
-            property.Name = (item.Name).ToCamelCase();
+            property.Name = item.Name.ToCamelCase();
             property.Description = item.Description;
             property.Label = item.Label;
             property.ObjectType = item.MappingType;
@@ -425,7 +425,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                 if (!string.IsNullOrEmpty(item.ContextType) && wa.HasComplexInputControl(item.ContextType))
                 {
-                    property.Format = (item.ContextType).ToLower();
+                    property.Format = item.ContextType.ToLower();
                 }
             }
             else
@@ -444,12 +444,12 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 }
                 else
                 {
-                    property.Type = (item.ContentType).Name.ToCamelCase();
+                    property.Type = item.ContentType.Name.ToCamelCase();
                 }
 
                 if (!string.IsNullOrEmpty(item.ContextType) && wa.HasPrimaryInputControl(item.ContentType, item.ContextType))
                 {
-                    property.Format = (item.ContextType).ToLower();
+                    property.Format = item.ContextType.ToLower();
                 }
             }
 
@@ -724,7 +724,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                         if (component != null)
                         {
-                            component.Name = (item.Name).ToCamelCase();
+                            component.Name = item.Name.ToCamelCase();
                             component.IsEntity = item.IsEntityType;
                             component.Variables = item.ContextTypeVariables;
                             component.IsPoco = item.IsPocoType;
@@ -776,7 +776,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                                             relationComponent.IsEntity = rel.IsEntityType;
                                             relationComponent.IsPoco = rel.IsPocoType;
                                             relationComponent.Description = rel.Description;
-                                            relationComponent.Name = (rel.Name).ToCamelCase();
+                                            relationComponent.Name = rel.Name.ToCamelCase();
                                             relationComponent.IsRequired = rel.IsRequired;
                                             relationComponent.IsOptionalItem = item.HasInsertPath;
                                             relationComponent.ID = relationComponent.ID;
@@ -817,7 +817,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                     if (component != null)
                     {
-                        component.Name = (item.Name).ToCamelCase();
+                        component.Name = item.Name.ToCamelCase();
                         component.IsEntity = item.IsEntityType;
                         component.Variables = item.ContextTypeVariables;
                         component.IsPoco = item.IsPocoType;
@@ -867,7 +867,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                                         relationComponent.IsEntity = rel.IsEntityType;
                                         relationComponent.IsPoco = rel.IsPocoType;
                                         relationComponent.Description = rel.Description;
-                                        relationComponent.Name = (rel.Name).ToCamelCase();
+                                        relationComponent.Name = rel.Name.ToCamelCase();
                                         relationComponent.IsRequired = rel.IsRequired;
                                         relationComponent.ID = relationComponent.ID;
                                         relationComponent.Label = relationComponent.Label;
@@ -1051,7 +1051,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                         if (!string.IsNullOrEmpty(item.ContextType) && wa.HasComplexInputControl(item.ContextType))
                         {
-                            property.Format = (item.ContextType).ToLower();
+                            property.Format = item.ContextType.ToLower();
                         }
                     }
                     else if (item is Mapping.EnumProperty)
@@ -1075,7 +1075,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                         }
                         if (!String.IsNullOrEmpty(item.ContextType) && wa.HasPrimaryInputControl(item.ContentType, item.ContextType))
                         {
-                            enm.Format = (item.ContextType).ToLower();
+                            enm.Format = item.ContextType.ToLower();
                         }
                         enm.DefaultValue = 0;
 
@@ -1086,11 +1086,11 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                     {
                         property = new ObjectTreeMetaProperty();
                         property.ResourceUrl = wa.GetPrimaryTypeInputControl(item.ContentType, item.ContextType);
-                        property.Type = (item.ContentType).Name.ToLower();
+                        property.Type = item.ContentType.Name.ToLower();
 
                         if (!string.IsNullOrEmpty(item.ContextType) && wa.HasPrimaryInputControl(item.ContentType, item.ContextType))
                         {
-                            property.Format = (item.ContextType).ToLower();
+                            property.Format = item.ContextType.ToLower();
                         }
 
                         if (item.Type.IsValueType)
@@ -1100,7 +1100,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                     }
 
                     property.ID = item.ID;
-                    property.Name = (item.Name).ToCamelCase();
+                    property.Name = item.Name.ToCamelCase();
                     property.Label = item.Label;
                     property.Variables = item.ContextTypeVariables;
                     property.Example = item.Example;
@@ -1198,11 +1198,11 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                             {
                                 property = new ObjectTreeMetaProperty();
                                 property.ResourceUrl = wa.GetPrimaryTypeInputControl(item.ContentType, item.ContextType);
-                                property.Type = (item.ContentType).Name.ToLower();
+                                property.Type = item.ContentType.Name.ToLower();
                             }
 
                             property.ID = item.ID;
-                            property.Name = (item.Name).ToCamelCase();
+                            property.Name = item.Name.ToCamelCase();
                             property.Variables = item.ContextTypeVariables;
                             property.Label = item.Label;
                             property.Example = item.Example;
