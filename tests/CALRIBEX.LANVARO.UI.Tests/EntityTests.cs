@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 3: the entity, grid, dictionary and label sockets on the sample model, signed in over HTTP.</summary>
+    /// <summary>The entity, grid, dictionary and label sockets on the sample model, signed in over HTTP.</summary>
     public class EntityTests : IDisposable
     {
         internal const string Empty = "00000000-0000-0000-0000-000000000000";

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 5: the export socket (customExport, namedExport, import) on the sample customers, signed in over HTTP.</summary>
+    /// <summary>The export socket (customExport, namedExport, import) on the sample customers, signed in over HTTP.</summary>
     public class ExportTests : IDisposable
     {
         private readonly TestHost host = new TestHost();

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 4: the mapping and model sockets (contexts, structures, properties, derived types, quick filters, schema).</summary>
+    /// <summary>The mapping and model sockets (contexts, structures, properties, derived types, quick filters, schema).</summary>
     public class FormTests : IDisposable
     {
         private readonly TestHost host = new TestHost();

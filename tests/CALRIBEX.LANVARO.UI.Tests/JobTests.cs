@@ -9,7 +9,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 10: the job socket (processes and packages) on the sample's welcome package, signed in over HTTP.</summary>
+    /// <summary>The job socket (processes and packages) on the sample's welcome package, signed in over HTTP.</summary>
     public class JobTests
     {
         [Fact]

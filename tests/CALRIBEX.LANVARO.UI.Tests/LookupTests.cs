@@ -5,7 +5,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 2 rules: widget, view and input control lookup of the registered LANVAROWebApplication.</summary>
+    /// <summary>Widget, view and input control lookup of the registered LANVAROWebApplication.</summary>
     public class LookupTests
     {
         [Fact]

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 7: the media socket and the image renderer (GET media/{id}), signed in over HTTP, on images made here.</summary>
+    /// <summary>The media socket and the image renderer (GET media/{id}), signed in over HTTP, on images made here.</summary>
     public class MediaTests : IDisposable
     {
         private readonly TestHost host = new TestHost();

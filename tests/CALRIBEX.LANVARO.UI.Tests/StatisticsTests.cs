@@ -6,7 +6,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 8: reports, statistics, analytics and the dashboard on the sample's providers, signed in over HTTP.</summary>
+    /// <summary>Reports, statistics, analytics and the dashboard on the sample's providers, signed in over HTTP.</summary>
     public class StatisticsTests : IDisposable
     {
         private readonly TestHost host = new TestHost();

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace CALRIBEX.LANVARO.UI.Tests
 {
-    /// <summary>Issue 9: the timeline socket with the audit trail of the sample customer, signed in over HTTP.</summary>
+    /// <summary>The timeline socket with the audit trail of the sample customer, signed in over HTTP.</summary>
     public class TimelineTests : IDisposable
     {
         private readonly TestHost host = new TestHost();
