@@ -75,9 +75,15 @@ namespace LANVARO.Example.Host.Sample
             var text = new StringBuilder("Name;Email;City\n");
             foreach (Customer customer in EntityStore.Query<Customer>().OrderBy(c => c.Name))
             {
-                text.AppendFormat("{0};{1};{2}\n", customer.Name, customer.Email, customer.City);
+                text.AppendFormat("{0};{1};{2}\n", Field(customer.Name), Field(customer.Email), Field(customer.City));
             }
             return new FileContent("customers.csv", Encoding.UTF8.GetBytes(text.ToString()));
+        }
+
+        // a CSV field: quoted, with its quotes doubled, where it holds the separator, a quote or a line break
+        private static string Field(string value)
+        {
+            return value == null || value.IndexOfAny(new[] { ';', '"', '\r', '\n' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         public EntityStatus GetStatus()
