@@ -49,6 +49,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.Contains(lines, l => l.StartsWith(anna + ",Anna,Delft,2020-05-01") && l.Contains("gold;north") && l.EndsWith(country));
             var file = host.Call("export", "customExport", new { path = "customer", query = new { quickSearchString = "Bob" }, columns = new[] { "name" } }, token);
             Assert.Equal(2, ((string)file.Body).Trim().Split('\n').Length);
+            Assert.DoesNotContain("/", host.Last.Content.Headers.ContentDisposition.FileName);
         }
 
         [Fact]
@@ -57,6 +58,8 @@ namespace CALRIBEX.LANVARO.UI.Tests
             var (status, body) = host.Call("export", "namedExport", new { pointer = "customer/exportall", querySettings = new { }, values = new { } }, token);
             Assert.Equal(200, status);
             Assert.Equal("Name;Email;City\n;;Delft\n", ((string)body).Replace("Anna", "").Replace(";;Utrecht\n", "").Replace("Bob", ""));
+            Save("customer/" + EntityTests.Empty, new { name = "Zoe; \"Z\"", city = "Den\nHaag" });
+            Assert.EndsWith("\n\"Zoe; \"\"Z\"\"\";;\"Den\nHaag\"\n", (string)Ok("export", "namedExport", new { pointer = "customer/exportall", querySettings = new { }, values = new { } }));
         }
 
         [Fact]

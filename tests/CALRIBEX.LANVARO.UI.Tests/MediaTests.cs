@@ -168,6 +168,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.Equal(304, (int)host.Get("media/" + id + "?size=40x20", etag).StatusCode);
             Assert.Equal(400, (int)host.Get("media/not-a-guid").StatusCode);
             Assert.Equal(400, (int)host.Get("media/" + id + "?size=axb").StatusCode);
+            Assert.Equal(400, (int)host.Get("media/" + id + "?size=99999999999x20").StatusCode);
             Assert.Equal(404, (int)host.Get("media/" + Guid.NewGuid()).StatusCode);
             Assert.Equal(404, (int)host.Get("media/" + Upload("b.txt", new byte[] { 65 }) + "?size=40x20").StatusCode);
             using (var client = new HttpClient())

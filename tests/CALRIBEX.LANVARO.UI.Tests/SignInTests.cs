@@ -96,6 +96,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             // the code works on no other device and for no other account; each refusal sends a new code
             Assert.Equal(401, host.Call("lanvaro", "verifyAccount", new { username = "bob", code }, device: "a").Status);
             Assert.Equal(401, host.Call("lanvaro", "verifyAccount", new { username = "admin", code }, device: "b").Status);
+            Assert.Equal(403, host.Call("lanvaro", "verifyAccount", new { username = "nobody", code }, device: "a").Status);
             string wrong = code == "100000" ? "100001" : "100000";
             code = Code(Console(() => answer = host.Call("lanvaro", "verifyAccount", new { username = "admin", code = wrong }, device: "a")));
             Assert.Equal(401, answer.Status);
@@ -175,7 +176,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
         {
             using TestHost host = new TestHost();
             string admin = host.SignIn();
-            AddUser(host, admin, "bob", "bob@example.org", "Bob-1");
+            string id = AddUser(host, admin, "bob", "bob@example.org", "Bob-1");
             string bob = (string)host.Call("lanvaro", "signin", new { username = "bob", password = "Bob-1" }).Body["accessToken"];
             Assert.Equal("bob", Name(host, bob));
             Assert.Equal("bob", Name(host, (string)host.Call("lanvaro", "signinWithToken", new { tokenString = bob }).Body["accessToken"]));
@@ -196,6 +197,9 @@ namespace CALRIBEX.LANVARO.UI.Tests
             {
                 KeyIssuerStore.Lifetime = lifetime;
             }
+            // a token whose account is gone signs no one in
+            Assert.Equal(200, host.Call("entity", "delete", new { path = "user/" + id }, admin).Status);
+            Assert.Equal(403, host.Call("lanvaro", "signinWithToken", new { tokenString = bob }).Status);
         }
 
         [Fact]

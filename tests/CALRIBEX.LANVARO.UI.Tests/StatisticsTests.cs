@@ -1,6 +1,9 @@
 using System;
 using System.Linq;
+using CALRIBEX.LANVARO.Security.Principal;
 using CALRIBEX.LANVARO.UI.API.Socket;
+using CALRIBEX.LANVARO.UI.Module;
+using LANVARO.Example.Host.Sample;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -49,6 +52,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.True((bool)report["capabilities"]["canFilterTimePeriod"]);
             Assert.Equal(new[] { "Bern 2", "Zurich 1" }, report["rows"].Select(r => r["dimensions"][0]["value"] + " " + r["metrics"][0]["value"]));
             Assert.Equal("city,customers\r\nBern,2\r\nZurich,1\r\n", (string)Ok("reporting", "export", args));
+            Assert.DoesNotContain("/", host.Last.Content.Headers.ContentDisposition.FileName);
 
             var (status, body) = host.Call("reporting", "getReport", new { pointer = "customer", name = "unknown", start = "2026-01-01", end = "2026-12-31" }, token);
             Assert.Equal(403, status);
@@ -83,6 +87,11 @@ namespace CALRIBEX.LANVARO.UI.Tests
             Assert.True((bool)context["hasStatistics"]);
             Assert.True((bool)context["hasAnalyticsProvider"]);
             Assert.False((bool)Ok("mapping", "getContext", new { pointerString = "country" })["hasStatistics"]);
+
+            // profiles with no provider of their own share the one registered for no profile, once
+            host.Application.ResolveModule<LANVAROWebApplication>(true).RegisterDashboardContentProvider<CustomerDashboard>();
+            User.GetByUsername("admin").Profiles = "user,guest";
+            Assert.Single(Ok("lanvaro", "getDashboard", null)["items"], i => (string)i["widget"] == "kpi");
         }
 
         [Fact]

@@ -33,6 +33,9 @@ namespace CALRIBEX.LANVARO.UI.Tests
 
         public string Url { get; }
 
+        /// <summary>The response to the last Call, for its headers.</summary>
+        public HttpResponseMessage Last { get; private set; }
+
         public HttpResponseMessage Get(string path, string ifNoneMatch = null)
         {
             var request = new HttpRequestMessage(HttpMethod.Get, Url + path.TrimStart('/'));
@@ -53,7 +56,7 @@ namespace CALRIBEX.LANVARO.UI.Tests
                 request.Headers.TryAddWithoutValidation("Authorization", "Bearer " + token);
             }
             request.Headers.TryAddWithoutValidation("X-Device-ID", device);
-            var response = _client.Send(request);
+            var response = Last = _client.Send(request);
             var text = response.Content.ReadAsStringAsync().Result;
             JToken parsed = null;
             try

@@ -64,6 +64,10 @@ namespace CALRIBEX.LANVARO.UI.API
                 {
                     context.Response.Status = new APIStatus(StatusCode.INVALID_REQUEST);
                 }
+                catch (OverflowException)
+                {
+                    context.Response.Status = new APIStatus(StatusCode.INVALID_REQUEST);
+                }
             }
             else
             {
@@ -118,6 +122,11 @@ namespace CALRIBEX.LANVARO.UI.API
             }
 
             catch (FormatException)
+            {
+                output = null;
+            }
+
+            catch (OverflowException)
             {
                 output = null;
             }

@@ -747,7 +747,7 @@ namespace CALRIBEX.LANVARO.UI.Module
                 foreach (var profile in Application.Current.User.Account.GetProfiles())
                 {
                     var provider = GetDashboardContentProvider(profile);
-                    if (provider != null)
+                    if (provider != null && !list.Contains(provider))
                     {
                         list.Add(provider);
                     }

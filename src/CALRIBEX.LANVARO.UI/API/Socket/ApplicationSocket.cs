@@ -480,7 +480,11 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public SigninResponse SigninWithToken(string tokenString)
         {
             ISecurityProfile profile = KeyIssuerStore.GetSigninInformation(new AuthenticationToken(tokenString));
-            User user = User.GetByUsername(profile.Name);
+            User user = profile == null ? null : User.GetByUsername(profile.Name);
+            if (user == null)
+            {
+                throw new AccountNotExistException();
+            }
             GeneratedToken tok = KeyIssuerStore.GenerateToken("user", user.GetSecurityProfile());
             return new SigninResponse
             {
@@ -541,6 +545,10 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
         public SigninResponse VerifyAccount(string username, int code)
         {
             User user = User.GetByUsername(username);
+            if (user == null)
+            {
+                throw new AccountNotExistException();
+            }
             if (OTPStore.IsValid(Application.Current.User.DeviceID, user.ID, code))
             {
                 GeneratedToken tok = KeyIssuerStore.GenerateToken("user", user.GetSecurityProfile());

@@ -42,7 +42,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
 
                     byte[] contents = Encoding.UTF8.GetBytes(text);
                     return new FileContent(
-                        String.Format("export_{0}_{1}_{2}_{3}.csv", pointer.NavigationClass.Label, DateTime.Now.ToShortDateString(), DateTime.Now.Hour, DateTime.Now.Minute).ToLower(),
+                        String.Format("export_{0}_{1}_{2}_{3}.csv", pointer.NavigationClass.Label, DateTime.Now.ToShortDateString().Replace('/', '-'), DateTime.Now.Hour, DateTime.Now.Minute).ToLower(),
                          contents
                      );
                 }

@@ -1523,7 +1523,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 get
                 {
                     DateTime local = Application.Current.LocalDateTime;
-                    DateTime start = new DateTime(DateTime.Today.Year, 1, 1);
+                    DateTime start = new DateTime(local.Year, 1, 1);
                     DateTime end = local.Date;
 
                     return new ReportPreDateSelection(start, end, UITranslations.YearToDate);
@@ -1534,7 +1534,8 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
             {
                 get
                 {
-                    DateTime start = new DateTime(DateTime.Today.Year - 1, 1, 1);
+                    DateTime local = Application.Current.LocalDateTime;
+                    DateTime start = new DateTime(local.Year - 1, 1, 1);
                     DateTime end = start.AddYears(1).AddDays(-1);
 
                     return new ReportPreDateSelection(start, end, UITranslations.LastYear);

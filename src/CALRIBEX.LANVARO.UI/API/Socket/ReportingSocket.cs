@@ -55,7 +55,7 @@ namespace CALRIBEX.LANVARO.UI.API.Socket
                 var csvString = stringWriter.ToString();
                 var data = Encoding.UTF8.GetBytes(csvString);
 
-                return new FileContent($"report_{name}_{DateTime.Now.ToShortDateString()}_{DateTime.Now.Hour}_{DateTime.Now.Minute}.csv".ToLower(), data);
+                return new FileContent($"report_{name}_{DateTime.Now.ToShortDateString().Replace('/', '-')}_{DateTime.Now.Hour}_{DateTime.Now.Minute}.csv".ToLower(), data);
             }
         }
 
